@@ -84,7 +84,7 @@ namespace FenviTo
                 }
                 if (MobileCol == null) MobileCol = "Mobile";
                 if (MobileCol == "") MobileCol = "Mobile";
-                file = HttpContext.Current.Server.MapPath("excelUploads") + "/" + file;
+                file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
                 Workbook workbook = new Workbook();
                 if (file.EndsWith("xls")) throw new Exception("Excel 97 and 2003 format not supported. Select .xlsx file");
                 workbook.LoadFromFile(file, ExcelVersion.Version2007);
@@ -400,7 +400,7 @@ namespace FenviTo
                 }
                 else if (type == "excel")
                 {
-                    file = HttpContext.Current.Server.MapPath("excelUploads") + "/" + file;
+                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
                     Workbook workbook = new Workbook();
                     if (file.EndsWith("xls")) workbook.LoadFromFile(file, ExcelVersion.Version97to2003);
                     else workbook.LoadFromFile(file, ExcelVersion.Version2007);

@@ -103,7 +103,7 @@ namespace FenviTo
                     MobileCol = "Mobile";
                 if (MobileCol == "")
                     MobileCol = "Mobile";
-                file = System.Web.HttpContext.Current.Server.MapPath("excelUploads") + "/" + file;
+                file = System.Web.HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
                 Workbook book = new Workbook();
 
                 if (file.EndsWith("xls"))
@@ -274,7 +274,7 @@ namespace FenviTo
             else if (type == "excel")
             {
                 MobileCol = "Email";
-                file = System.Web.HttpContext.Current.Server.MapPath("excelUploads") + "/" + file;
+                file = System.Web.HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
                 Workbook book = new Workbook();
 
                 if (file.EndsWith("xls"))

@@ -273,7 +273,7 @@ namespace FenviTo
             if (clp == null)
                 return null;
             List<myExcelContacts_Properties> cplist = new List<myExcelContacts_Properties> { };
-            ExcelFile = HttpContext.Current.Server.MapPath("excelUploads") + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
             Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
 
             if (ExcelFile.EndsWith("xls"))
@@ -551,7 +551,7 @@ namespace FenviTo
         public string GetExcelRows(int Agency_ID,string ExcelFile)
         {
 
-            ExcelFile = HttpContext.Current.Server.MapPath("excelUploads") + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
             Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
 
             if (ExcelFile.EndsWith("xls"))
@@ -578,7 +578,7 @@ namespace FenviTo
         public string GetExcelContent(int Agency_ID, string ExcelFile)
         {
 
-            ExcelFile = HttpContext.Current.Server.MapPath("excelUploads") + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
             Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
 
             if (ExcelFile.EndsWith("xls"))
@@ -615,7 +615,7 @@ namespace FenviTo
         public string UploadVoiceFile(byte[] bt, string filePath, int Emp_ID)
         {
             string filepath1 = filePath;
-            filePath = HttpContext.Current.Server.MapPath("voiceUploads") + "/" + filePath;
+            filePath = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + filePath;
             FileStream fileStream = null;
             BinaryWriter Writer = null;
             fileStream = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -634,7 +634,7 @@ namespace FenviTo
                 {
                     client.Credentials = new
                     NetworkCredential("FTP_USER_PLACEHOLDER", "FTP_PASSWORD_PLACEHOLDER");
-                    client.UploadFile("ftp://203.0.113.10/" + filepath1, "STOR", filePath);
+                    client.UploadFile(System.Configuration.ConfigurationManager.AppSettings["FtpAddress"] + filepath1, "STOR", filePath);
                 }
             }
             catch (Exception _Exception)

@@ -109,7 +109,7 @@ namespace FenviTo
                     if (MobileCol == null) MobileCol = "Mobile";
                     if (MobileCol == "") MobileCol = "Mobile";
 
-                    file = HttpContext.Current.Server.MapPath("excelUploads") + "/" + file;
+                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
 
                     Spire.Xls.Workbook book1 = new Spire.Xls.Workbook();
                     if (file.EndsWith("xls")) throw new Exception("Excel 97 and 2003 format not supported. Select .xlsx file");
@@ -388,7 +388,7 @@ namespace FenviTo
                 }
                 else if (type == "excel")
                 {
-                    file = HttpContext.Current.Server.MapPath("excelUploads") + "/" + file;
+                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
 
                     Spire.Xls.Workbook book1 = new Spire.Xls.Workbook();
                     if (file.EndsWith("xls")) book1.LoadFromFile(file, Spire.Xls.ExcelVersion.Version97to2003);

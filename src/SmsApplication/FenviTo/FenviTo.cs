@@ -29,7 +29,7 @@ namespace FenviTo
         [OperationContract]
         public List<ExcelColumn_Properties> ExportToExcel(byte[] bt, string ExcelFile, int Emp_ID)
         {
-            ExcelFile = HttpContext.Current.Server.MapPath("excelUploads") + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(ExcelFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -657,7 +657,7 @@ namespace FenviTo
             string shortRec = ProfileFile;
 
             getLog().Info("profile" + shortRec);
-            ProfileFile = HttpContext.Current.Server.MapPath("ProfileUploads") + "/" + ProfileFile;
+            ProfileFile = HttpRuntime.AppDomainAppPath + "ProfileUploads" + "/" + ProfileFile;
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(ProfileFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -688,7 +688,7 @@ namespace FenviTo
         [OperationContract]
         public string ExportToInvitation(byte[] bt, string InvitationFile, int Emp_ID)
         {
-            InvitationFile = HttpContext.Current.Server.MapPath("InvitationUploads") + "/" + InvitationFile;
+            InvitationFile = HttpRuntime.AppDomainAppPath + "InvitationUploads" + "/" + InvitationFile;
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(InvitationFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -706,7 +706,7 @@ namespace FenviTo
         [OperationContract]
         public int ExportToVoice(byte[] bt, string whatsAppFile, int Emp_ID)
         {
-            whatsAppFile = HttpContext.Current.Server.MapPath("voiceUploads") + "/" + whatsAppFile;
+            whatsAppFile = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + whatsAppFile;
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(whatsAppFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -733,7 +733,7 @@ namespace FenviTo
         [OperationContract]
         public string ExportToEmail(byte[] bt, string EmailFile, int Emp_ID)
         {
-            EmailFile = HttpContext.Current.Server.MapPath("emailUploads") + "/" + EmailFile;
+            EmailFile = HttpRuntime.AppDomainAppPath + "emailUploads" + "/" + EmailFile;
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(EmailFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);

@@ -7,19 +7,19 @@ namespace FenviTo.Database
     {
         public static SqlConnection GetConnection()
         {
-            SqlConnection l_connection = new SqlConnection("Data Source=sqlhost.example;Initial Catalog=TORRAREL_Questions;User Id=<db-user>;Password=<db-password>");
+            SqlConnection l_connection = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["TORRAREL_Questions"].ConnectionString);
             return l_connection;
         }
 
         public static SqlConnection GetSchoolConnection()
         {
-            SqlConnection l_connection = new SqlConnection("Data Source=sqlhost.example;Initial Catalog=DS_ON;User Id=<db-user>;Password=<db-password>");
+            SqlConnection l_connection = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["DS_ON"].ConnectionString);
             return l_connection;
         }
 
         public static SqlConnection GetRemoteSqlConnection()
         {
-            SqlConnection l_connection = new SqlConnection("Server=sqlhost.example;Initial Catalog=CM_Public;User Id=<db-user>;Password=<db-password>");
+            SqlConnection l_connection = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["CM_Public"].ConnectionString);
             return l_connection;
         }
     }
