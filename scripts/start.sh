@@ -41,5 +41,5 @@ start fastcgi fastcgi-mono-server4 --applications=/:"$root/src/FenviTo" --socket
 start nginx nginx -p "$root" -c "$root/scripts/nginx.conf"
 wait_for "The SQL Server stand-in" 30 bash -c '</dev/tcp/127.0.0.1/1433'
 wait_for "The FTP server" 30 bash -c '</dev/tcp/127.0.0.1/2121'
-wait_for "The service" 180 curl -sf -o /dev/null http://127.0.0.1:8080/TorrarelService.svc?wsdl
-echo "TorrarelService: http://127.0.0.1:8080/TorrarelService.svc (WSDL: ?wsdl)"
+wait_for "The service" 180 curl -s -o /dev/null http://127.0.0.1:8080/TorrarelService.svc?wsdl
+echo "TorrarelService: http://127.0.0.1:8080/TorrarelService.svc"
