@@ -174,20 +174,20 @@ end $$;
 create function Belvara_Campaign_Delete(CampaignID int, Service varchar, out return_value int) language plpgsql as $$
 #variable_conflict use_column
 declare
-    id int := Belvara_Campaign_Delete.CampaignID;
+    campaign int := Belvara_Campaign_Delete.CampaignID;
 begin
     if Service = 'SMS' then
-        delete from SMS_Campaign_Trans where CampaignID = id;
-        delete from SMS_Campaign_Master where CampaignID = id;
+        delete from SMS_Campaign_Trans where CampaignID = campaign;
+        delete from SMS_Campaign_Master where CampaignID = campaign;
     elsif Service = 'Voice' then
-        delete from Voice_Campaign_Trans where CampaignID = id;
-        delete from Voice_Campaign_Master where CampaignID = id;
+        delete from Voice_Campaign_Trans where CampaignID = campaign;
+        delete from Voice_Campaign_Master where CampaignID = campaign;
     elsif Service = 'WhatsApp' then
-        delete from WhatsApp_Campaign_Trans where CampaignID = id;
-        delete from WhatsApp_Campaign_Master where CampaignID = id;
+        delete from WhatsApp_Campaign_Trans where CampaignID = campaign;
+        delete from WhatsApp_Campaign_Master where CampaignID = campaign;
     else
-        delete from Email_Campaign_Trans where CampaignID = id;
-        delete from Email_Campaign_Master where CampaignID = id;
+        delete from Email_Campaign_Trans where CampaignID = campaign;
+        delete from Email_Campaign_Master where CampaignID = campaign;
     end if;
     return_value := case when found then 1 else 0 end;
 end $$;

@@ -118,7 +118,7 @@ public class AccountsTests
         string mobile = FreshMobile();
         int emp = Call("EmployeeMaster_insert", "InsertRecord", Employee(a.AgencyId, mobile, Fresh("e") + "@example.com", "pw", sales + ",", mine + ","))
             .I("EmployeeMaster_insertResult");
-        Assert.Equal("Mobile", Call("getContact_Labels", "Emp_ID", emp).V("Label2_Type"));
+        Assert.Equal("Mobile", Call("getContact_Labels", "Emp_ID", emp).V("Label1_Type"));
 
         var listed = Call("getEmployeeMaster", "AgentId", a.AgencyId).All("EmployeeMaster");
         Assert.Equal(new[] { emp, a.EmpId }, listed.Select(e => e.I("Emp_ID")));
@@ -182,13 +182,14 @@ public class AccountsTests
         int cat = NewCategory(a, ("Ravi", "9876500001", "r@example.com"));
         int other = NewCategory(a);
         int id = Call("getContacts", "Emp_ID", a.EmpId).I("Id");
-        Assert.Equal(1, Call("Contacts_insert", "InsertRecord", Obj("Id", id, "Emp_ID", a.EmpId, "Category_Id", cat, "Label1", "Ravi K", "Label2", "9876500001")).I("Contacts_insertResult"));
-        Assert.Equal("Ravi K", Call("getContacts", "Emp_ID", a.EmpId).V("Label1"));
+        Assert.Equal(1, Call("Contacts_insert", "InsertRecord", Obj("Id", id, "Emp_ID", a.EmpId, "Category_Id", cat, "Label1", "9876500001", "Label3", "Ravi K")).I("Contacts_insertResult"));
+        Assert.Equal("Ravi K", Call("getContacts", "Emp_ID", a.EmpId).V("Label3"));
         Assert.Equal(1, Call("ContactsFromExcel_insert", "InsertRec", List("Contact_Labels_Properties",
-            Obj("Label1", "Mani", "Label2", "9876500003"), Obj("Label1", "Sita", "Label2", "9876500004")), "EmpID", a.EmpId, "CatID", other).I("ContactsFromExcel_insertResult"));
+            Obj("Label1", "9876500003", "Label3", "Mani"), Obj("Label1", "9876500004", "Label3", "Sita")), "EmpID", a.EmpId, "CatID", other).I("ContactsFromExcel_insertResult"));
         var listed = Call("getContactsListforCategory", "CatID", other).All("Contact_Labels_Properties");
         Assert.Equal(new[] { 1, 2 }, listed.Select(c => c.I("Id")));
         Assert.Equal(3, Call("GetContactCount", "Emp_ID", a.EmpId, "CategoryIds", $"{cat},{other},").I("GetContactCountResult"));
+        Assert.Contains("invalid input syntax for type integer", Assert.Throws<SoapFault>(() => Call("GetContactCount", "Emp_ID", a.EmpId, "CategoryIds", "x,")).Message);
         var ids = Call("getContacts", "Emp_ID", a.EmpId).All("Contact_Labels_Properties").Select(c => c.V("Id")).Take(2);
         Assert.Equal(2, Call("Contacts_Delete", "IDs", string.Join(",", ids)).I("Contacts_DeleteResult"));
         Assert.Single(Call("getContacts", "Emp_ID", a.EmpId).All("Contact_Labels_Properties"));
@@ -210,9 +211,9 @@ public class AccountsTests
         {
             string name = Fresh("up") + (file[0] == 'P' ? ".xlsx" : ".xls");
             var cols = Call("ExportToExcel", "bt", file, "ExcelFile", name, "Emp_ID", a.EmpId).All("ExcelColumn_Properties");
-            Assert.Equal(new[] { "Name", "Mobile", "Email" }, cols.Select(c => c.V("ContactColumn")));
-            Assert.Equal(new[] { "Text", "Mobile", "Email" }, cols.Select(c => c.V("Dtype")));
-            Assert.Equal(new[] { "Name", "Mobile", "Email" }, cols.Select(c => c.V("ExcelColumn")));
+            Assert.Equal(new[] { "Mobile", "Email", "Name" }, cols.Select(c => c.V("ContactColumn")));
+            Assert.Equal(new[] { "Mobile", "Email", "Text" }, cols.Select(c => c.V("Dtype")));
+            Assert.Equal(new[] { "Mobile", "Email", "Name" }, cols.Select(c => c.V("ExcelColumn")));
             Assert.All(cols, c => Assert.Equal((2, 1), (c.I("NoofExcelMobileRows"), c.I("NoofExcelEmailRows"))));
             Assert.Equal(new[] { "Name", "Mobile", "Email" }, cols[0].All("ExcelColName").Select(c => c.Value));
         }
@@ -225,14 +226,14 @@ public class AccountsTests
         string name = UploadExcel(a, Xlsx(Sheet), ".xlsx");
         Xml Map(string col, string db, string type) => Obj("DatabaseCol", db, "Dtype", type, "dummyCol", col);
         var rows = Call("ContactsListShow", "ExcelFile", name, "mappingCols", List("ExcelColumn_Properties",
-            Map("Name", "Label1", "Text"), Map("Mobile", "Label2", "Mobile")), "Emp_ID", a.EmpId);
+            Map("Mobile", "Label1", "Mobile"), Map("Name", "Label3", "Text")), "Emp_ID", a.EmpId);
         var contacts = rows.All("myExcelContacts_Properties");
         Assert.Equal(new[] { "true", "false" }, contacts.Select(c => c.V("upLoadstatus")));
-        Assert.Equal("1", rows.All("clp")[0].V("Label2_Type"));
+        Assert.Equal("1", rows.All("clp")[0].V("Label1_Type"));
         int cat = NewCategory(a);
         var save = new Xml(string.Concat(contacts.Select(c => "<a:myExcelContacts_Properties>" + string.Concat(c.Elements().Select(e => $"<a:{e.Name.LocalName}>{e.Value}</a:{e.Name.LocalName}>")) + "</a:myExcelContacts_Properties>")));
         Assert.Equal(1, Call("ContactsListSave", "result", save, "Emp_ID", a.EmpId, "Category_Id", cat).I("ContactsListSaveResult"));
-        Assert.Equal("9876500001", Call("getContactsListforCategory", "CatID", cat).V("Label2"));
+        Assert.Equal("9876500001", Call("getContactsListforCategory", "CatID", cat).V("Label1"));
     }
 
     [Fact]

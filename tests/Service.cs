@@ -98,7 +98,7 @@ public static class Service
     }
 
     // A new agency (seeded) with its first user (EmployeeMaster_insert) and, unless told otherwise,
-    // the contact labels Name, Mobile and Email.
+    // the contact labels Mobile, Email and Name (Label1, Label2, Label3).
     public static Agent NewAgent(bool labels = true)
     {
         string code = Fresh("AG"), mobile = FreshMobile(), email = Fresh("u") + "@example.com";
@@ -106,7 +106,7 @@ public static class Service
             code, "Agency " + code);
         int empId = Call("EmployeeMaster_insert", "InsertRecord", Employee(agencyId, mobile, email, "secret")).I("EmployeeMaster_insertResult");
         if (labels)
-            Call("Contact_Labels_insert", "InsertRecord", Labels(empId, "Name", "Text", "Mobile", "Mobile", "Email", "Email"));
+            Call("Contact_Labels_insert", "InsertRecord", Labels(empId, "Mobile", "Mobile", "Email", "Email", "Name", "Text"));
         return new Agent(agencyId, code, empId, mobile, email, "secret");
     }
 
@@ -115,7 +115,7 @@ public static class Service
         int catId = Call("CC_Insert_DS", "InsertRecord", Obj("Agency_ID", agent.EmpId, "Emp_Type", Fresh("Cat"), "OrderNo", 1, "Status", "Y"))
             .I("CC_Insert_DSResult");
         foreach (var c in contacts)
-            Call("Contacts_insert", "InsertRecord", Obj("Id", 0, "Emp_ID", agent.EmpId, "Category_Id", catId, "Label1", c.name, "Label2", c.mobile, "Label3", c.email));
+            Call("Contacts_insert", "InsertRecord", Obj("Id", 0, "Emp_ID", agent.EmpId, "Category_Id", catId, "Label1", c.mobile, "Label2", c.email, "Label3", c.name));
         return catId;
     }
 

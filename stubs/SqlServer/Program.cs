@@ -267,7 +267,7 @@ class TdsSession
             w.Bytes(Done(doneToken, 0x0011, rows));
         } while (reader.NextResult());
         if (!results)
-            w.Bytes(Done(doneToken, (ushort)(doneToken == 0xFF ? 0x0011 : 0x0010), Math.Max(reader.RecordsAffected, 0)));
+            w.Bytes(Done(doneToken, (ushort)(doneToken == 0xFF ? 0x0011 : 0x0010), Math.Max(reader.RecordsAffected, 0), 0x00C3));
         else if (doneToken == 0xFD)
             w.Bytes(Done(0xFD, 0x0000, 0));
     }
@@ -317,10 +317,11 @@ class TdsSession
 
     // ---- reply tokens ----
 
-    static byte[] Done(byte token, ushort status, long count)
+    // CurCmd SELECT (0xC1) for result sets: SqlClient leaves their count out of ExecuteNonQuery's result.
+    static byte[] Done(byte token, ushort status, long count, ushort curCmd = 0xC1)
     {
         var w = new TdsWriter();
-        w.Byte(token); w.UShort(status); w.UShort(0xC1); w.Long(count);
+        w.Byte(token); w.UShort(status); w.UShort(curCmd); w.Long(count);
         return w.ToArray();
     }
 
