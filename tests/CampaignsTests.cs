@@ -199,7 +199,8 @@ public class CampaignsTests
         Assert.EndsWith("Not Started: 1, No Credits: 0", log.V("Message"));
         Db("update SMS_Campaign_Master set Campaign_Status = 'CO', Agency_ID = $1 where CampaignID = $2", a.AgencyId, id);
         var summary = Call("getSendList", "Emp_ID", a.AgencyId).All("SMS_Campaign_Properties").Single();
-        Assert.Equal("Completed", summary.V("Campaign_Status"));
+        Assert.Equal(("Completed", "2"), (summary.V("Campaign_Status"), summary.V("MobileNo")));
+        Assert.Contains("Completed: 2, Delivered: 0,", summary.V("Message"));
 
         Assert.Equal(1, Call("OutBox_Delete", "CampaignId", id, "service", "SMS").I("OutBox_DeleteResult"));
         Assert.Empty(Call("getCampaigns", "CampaignID", id, "Service", "SMS").All("SMS_Campaign_Properties"));
