@@ -204,7 +204,7 @@ class TdsSession
             using var cmd = new NpgsqlCommand(Rewrite(sql), db);
             Execute(cmd, w, 0xFD);
         }
-        catch (Exception e) when (e is NpgsqlException || e is InvalidOperationException || e is FormatException)
+        catch (Exception e)
         {
             Error(w, 50000, e.Message);
             w.Bytes(Done(0xFD, 0x0002, 0));
@@ -234,7 +234,7 @@ class TdsSession
             else
                 StoredProcedure(name, parameters, w);
         }
-        catch (Exception e) when (e is NpgsqlException || e is InvalidOperationException || e is FormatException)
+        catch (Exception e)
         {
             Error(w, 50000, e.Message);
             w.Bytes(Done(0xFE, 0x0002, 0));
