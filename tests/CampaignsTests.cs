@@ -8,18 +8,6 @@ public class CampaignsTests
 
     static int LastCampaign(string master, Agent a) => (int)Db($"select max(CampaignID) from {master} where Emp_ID = $1", a.EmpId);
 
-    static List<string> Column(string sql, int campaignId)
-    {
-        var values = new List<string>();
-        using var conn = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Username=torrarel;Password=torrarel;Database=CM_Public");
-        conn.Open();
-        using var cmd = new Npgsql.NpgsqlCommand(sql, conn);
-        cmd.Parameters.Add(new Npgsql.NpgsqlParameter { Value = campaignId });
-        using var reader = cmd.ExecuteReader();
-        while (reader.Read()) values.Add(reader.GetString(0));
-        return values;
-    }
-
     static string Send(string operation, Agent a, string type, string message, string file, string mobileCol = "", params object[] more)
     {
         var args = new List<object> { "type", type, "message", message, "senderID", "SNDR", "scdt", Day, "sctime", At, "file", file, "Emp_ID", a.EmpId, "MobileCol", mobileCol };

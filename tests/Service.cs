@@ -71,13 +71,32 @@ public static class Service
 
     // ---- rows that no operation writes ----
 
+    static NpgsqlCommand Command(string sql, object[] args)
+    {
+        var conn = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Username=torrarel;Password=torrarel;Database=CM_Public");
+        conn.Open();
+        var cmd = new NpgsqlCommand(sql, conn);
+        foreach (object a in args) cmd.Parameters.Add(new NpgsqlParameter { Value = a });
+        return cmd;
+    }
+
     public static object Db(string sql, params object[] args)
     {
-        using var conn = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Username=torrarel;Password=torrarel;Database=CM_Public");
-        conn.Open();
-        using var cmd = new NpgsqlCommand(sql, conn);
-        foreach (object a in args) cmd.Parameters.Add(new NpgsqlParameter { Value = a });
-        return cmd.ExecuteScalar();
+        using NpgsqlCommand cmd = Command(sql, args);
+        using (cmd.Connection) return cmd.ExecuteScalar();
+    }
+
+    // The first column of every row the query gives.
+    public static List<string> Column(string sql, params object[] args)
+    {
+        using NpgsqlCommand cmd = Command(sql, args);
+        using (cmd.Connection)
+        using (NpgsqlDataReader reader = cmd.ExecuteReader())
+        {
+            var values = new List<string>();
+            while (reader.Read()) values.Add(reader.GetString(0));
+            return values;
+        }
     }
 
     public record Agent(int AgencyId, string AgencyCode, int EmpId, string Mobile, string Email, string Password);
