@@ -72,6 +72,7 @@ public class CampaignsTests
             "file", file, "Emp_ID", a.EmpId, "MobileCol", "").V("SendVoiceNewResult");
         Assert.Equal("Transaction Successful 2", VoiceNew("", "9876500037,9876500038"));
         Assert.Equal(new[] { "9876500037", "9876500038" }, Numbers());
+        Assert.Equal(Day + At.TimeOfDay, (DateTime)Db("select ScheduleDateTime from Voice_Campaign_Master where CampaignID = $1", LastCampaign("Voice_Campaign_Master", a)));
         Assert.Equal("Transaction Successful 2", VoiceNew("cb", cat + ","));
         Assert.Equal(new[] { "9876500031", "9876500032" }, Numbers());
         Assert.Equal("invite.wav", Call("getMessage", "CampaignID", LastCampaign("Voice_Campaign_Master", a), "Service", "Voice").V("Message"));
@@ -196,9 +197,9 @@ public class CampaignsTests
     }
 
     static Xml Invitation(Agent a, int category, string voucher, double usedFromBalance, double toPay) =>
-        Obj("Amt_used_FromBalance", usedFromBalance, "Emp_ID", a.EmpId, "SernderID", "SNDR", "Voucher_Code", voucher, "ampm", "AM", "ampm2", "AM", "ampm3", "AM",
+        Obj("Amt_used_FromBalance", usedFromBalance, "Emp_ID", a.EmpId, "SernderID", "SNDR", "Voucher_Code", voucher, "ampm", "PM", "ampm2", "AM", "ampm3", "AM",
             "contactBookIds", category + ",", "couponAmount", 50.0, "emailEntries", List("Emails", Obj("section_Id", 1, "section_title", "typed@example.com")),
-            "emailFile", "", "emailMessage", "Please come", "emailSubject", "Wedding", "email_one", true, "hh1", 10, "hh2", 0, "hh3", 0,
+            "emailFile", "", "emailMessage", "Please come", "emailSubject", "Wedding", "email_one", true, "hh1", 5, "hh2", 0, "hh3", 0,
             "inviFile", "", "isLocSelected", false, "lang", "English", "mm1", 30, "mm2", 0, "mm3", 0,
             "mobnoEntries", List("Mobiles", Obj("section_Id", 1, "section_title", "9876500089")), "notimes", 1, "senderEmail", "me@example.com",
             "senderName", "Me", "smsMessage", "Dear <<Name>>, please come", "sms_one", true, "tdate1", DateTime.Today.AddDays(3).ToString("dd-MM-yyyy"),
@@ -226,6 +227,8 @@ public class CampaignsTests
         var outbox = Call("getInvitationsOutBox", "Emp_ID", a.EmpId).All("SMS_Campaign_Properties");
         Assert.Equal(new[] { "Email", "SMS", "Voice" }, outbox.Select(c => c.V("Service")).Order());
         Assert.All(outbox, c => Assert.Equal(("Not Paid", payId), (c.V("Campaign_Status"), c.I("PayID"))));
+        Assert.All(outbox, c => Assert.Equal(DateTime.Today.AddDays(3).AddHours(17.5), DateTime.Parse(c.V("ScheduleDateTime"))));
+        Assert.Contains(DateTime.Today.AddDays(3).ToString("dd-MM-yyyy") + " 05:30 PM", outbox.Select(c => c.V("tschedule")));
         Db("update PayTransaction set response_code = 0 where transactionid = $1", payId);
         Assert.All(Call("getInvitationsOutBox", "Emp_ID", a.EmpId).All("SMS_Campaign_Properties"), c => Assert.Equal("Not Approved", c.V("Campaign_Status")));
 

@@ -278,8 +278,8 @@ namespace FenviTo
                         cmd.Parameters.AddWithValue("@ServiceProviderID", 1);
                         cmd.Parameters.AddWithValue("@VoiceFile", pathh);
                         cmd.Parameters.AddWithValue("@Agency_ID", Emp_ID);
-                        cmd.Parameters.AddWithValue("@TdateTime", scdt);
-                        cmd.Parameters.AddWithValue("@ScheduleDateTime", sctime);
+                        cmd.Parameters.AddWithValue("@TdateTime", DateTime.Now);
+                        cmd.Parameters.AddWithValue("@ScheduleDateTime", schdTime);
                         cmd.Parameters.AddWithValue("@Campaign_Status", "NS");
                         cmd.Parameters.AddWithValue("@MobileNos", Mobile);
                         cmd.Parameters.AddWithValue("@No_Credits", 1);

@@ -416,8 +416,8 @@ namespace FenviTo
                 {
                     DataRow rightRow = dtUniqueTransDt.NewRow();
 
-                    rightRow["TdateTime"] = Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss");
-                    rightRow["ScheduleDateTime"] = Convert.ToDateTime(dr["ScheduleDateTime"]).ToString("yyyy-MM-dd hh:mm:ss");
+                    rightRow["TdateTime"] = Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
+                    rightRow["ScheduleDateTime"] = Convert.ToDateTime(dr["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
                     rightRow["Service"] = "SMS";
                     rightRow["CampaignID"] = dr["CampaignID"];
                     rightRow["PayID"] = dr["PayID"];
@@ -459,8 +459,8 @@ namespace FenviTo
                 {
                     DataRow rightRow = dtUniqueTransDt.NewRow();
 
-                    rightRow["TdateTime"] = Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss");
-                    rightRow["ScheduleDateTime"] = Convert.ToDateTime(dr["ScheduleDateTime"]).ToString("yyyy-MM-dd hh:mm:ss"); ;
+                    rightRow["TdateTime"] = Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
+                    rightRow["ScheduleDateTime"] = Convert.ToDateTime(dr["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss"); ;
                     rightRow["Service"] = "Voice";
                     rightRow["CampaignID"] = dr["CampaignID"];
                     rightRow["PayID"] = dr["PayID"];
@@ -494,8 +494,8 @@ namespace FenviTo
                 {
                     DataRow rightRow = dtUniqueTransDt.NewRow();
 
-                    rightRow["TdateTime"] = Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss");
-                    rightRow["ScheduleDateTime"] = Convert.ToDateTime(dr["ScheduleDateTime"]).ToString("yyyy-MM-dd hh:mm:ss"); ;
+                    rightRow["TdateTime"] = Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
+                    rightRow["ScheduleDateTime"] = Convert.ToDateTime(dr["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss"); ;
                     rightRow["Service"] = "Email";
                     rightRow["CampaignID"] = dr["CampaignID"];
                     rightRow["PayID"] = dr["PayID"];
@@ -544,31 +544,31 @@ namespace FenviTo
 
                     System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_IN1.txt", Convert.ToString(Convert.ToDateTime(dr["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss")) + "In One " + dr["TdateTime"].ToString());
 
-                    DataRow[] firstRows = CloneuniqueTransDt.Select("uniqueTdate='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "'");
+                    DataRow[] firstRows = CloneuniqueTransDt.Select("uniqueTdate='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss") + "'");
                     bool secondrow = true;
 
                     if (firstRows.Length == 0)
                     {
 
-                        DataRow[] rightRows = dtUniqueTransDt.Select("TdateTime='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss")+ "'");
+                        DataRow[] rightRows = dtUniqueTransDt.Select("TdateTime='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss")+ "'");
 
                         foreach (DataRow idr in rightRows)
                         {
 
                             System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_IN2.txt", rightRows[0][0].ToString() + " irow " + dr["TdateTime"].ToString());
 
-                            DataRow[] cdr = CloneuniqueTransDt.Select("uniqueTdate='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss")+ "' and uniqueSdate='" + Convert.ToDateTime(idr["ScheduleDateTime"]).ToString("yyyy-MM-dd hh:mm:ss")+ "'");
+                            DataRow[] cdr = CloneuniqueTransDt.Select("uniqueTdate='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss")+ "' and uniqueSdate='" + Convert.ToDateTime(idr["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss")+ "'");
 
                             if (cdr.Length == 0)
                             {
                                 bool secondTdateTime = true;
-                                DataRow[] drstemp = dtUniqueTransDt.Select("TdateTime='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "' and ScheduleDateTime='" + Convert.ToDateTime(idr["ScheduleDateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "'" );
+                                DataRow[] drstemp = dtUniqueTransDt.Select("TdateTime='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss") + "' and ScheduleDateTime='" + Convert.ToDateTime(idr["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss") + "'" );
 
                                 foreach (DataRow odr1 in drstemp)
                                 {
                                     DataRow rightRow = CloneuniqueTransDt.NewRow();
-                                    rightRow["uniqueTdate"] = Convert.ToDateTime(odr1["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss");
-                                    rightRow["uniqueSdate"] = Convert.ToDateTime(odr1["ScheduleDateTime"]).ToString("yyyy-MM-dd hh:mm:ss");
+                                    rightRow["uniqueTdate"] = Convert.ToDateTime(odr1["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
+                                    rightRow["uniqueSdate"] = Convert.ToDateTime(odr1["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
                                     rightRow["Service"] = odr1["Service"];
                                     rightRow["CampaignID"] = odr1["CampaignID"];
                                     rightRow["PayID"] = odr1["PayID"];
