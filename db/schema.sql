@@ -322,7 +322,7 @@ create function EmployeeMaster_modify(Emp_ID int, Agency_ID int, Emp_Type_ID int
 #variable_conflict use_column
 begin
     update UserMaster set Agency_ID = EmployeeMaster_modify.Agency_ID, Emp_Type_ID = EmployeeMaster_modify.Emp_Type_ID,
-        Emp_code = EmployeeMaster_modify.Emp_code, password = EmployeeMaster_modify.password,
+        Emp_code = EmployeeMaster_modify.Emp_code, password = coalesce(nullif(EmployeeMaster_modify.password, ''), password),
         FirstName = EmployeeMaster_modify.FirstName, LastName = EmployeeMaster_modify.LastName,
         Address = EmployeeMaster_modify.Address, MobileNumber = EmployeeMaster_modify.MobileNumber,
         AlternateContacts = EmployeeMaster_modify.AlternateContacts, DOJ = EmployeeMaster_modify.DOJ, DOB = EmployeeMaster_modify.DOB,

@@ -596,6 +596,7 @@ namespace FenviTo
                     cmd.ExecuteNonQuery();
 
                     ret = Convert.ToInt32(cmd.Parameters["@Return"].Value);
+                    if (ret != 1) break;
                 }
                 return ret;
             }

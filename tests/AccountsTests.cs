@@ -31,7 +31,8 @@ public class AccountsTests
     public void IsValidUser_logs_in_by_the_newest_OTP_only()
     {
         Agent a = NewAgent();
-        int otp = -Call("VilidateMobile", "MobileNo", a.Mobile, "Forgot", "Y").I("VilidateMobileResult");
+        Assert.Equal(-1, Call("VilidateMobile", "MobileNo", a.Mobile, "Forgot", "Y").I("VilidateMobileResult"));
+        int otp = (int)Db("select MOTP from OTPs where Mobile = $1 order by ID desc limit 1", a.Mobile);
         Assert.InRange(otp, 100000, 999999);
         Assert.Equal(a.EmpId, Call("IsValidUser", "userName", a.Mobile, "passWord", "", "agentCode", otp.ToString()).I("Emp_ID"));
         string other = (otp == 999999 ? 100000 : otp + 1).ToString();
@@ -44,7 +45,7 @@ public class AccountsTests
         Agent a = NewAgent();
         Assert.Equal(a.EmpId, Call("VilidateMobile", "MobileNo", a.Mobile, "Forgot", "N").I("VilidateMobileResult"));
         string mobile = FreshMobile();
-        Assert.InRange(Call("VilidateMobile", "MobileNo", mobile, "Forgot", "N").I("VilidateMobileResult"), -999999, -100000);
+        Assert.Equal(-1, Call("VilidateMobile", "MobileNo", mobile, "Forgot", "N").I("VilidateMobileResult"));
         int Otps(string m, string e) => Call("GetOTPs", "MobileNo", m, "Email", e, "MOTP", 1111, "EOTP", 2222).I("GetOTPsResult");
         Assert.Equal(1, Otps(mobile, Fresh("new") + "@example.com"));
         Assert.Equal(1, (int)(long)Db("select count(*) from OTPs where Mobile = $1 and MOTP = 1111 and EOTP = 2222", mobile));
@@ -57,7 +58,9 @@ public class AccountsTests
     public void GetAgencyByMobile_and_GetAgencyBySenderId_find_the_agency()
     {
         Agent a = NewAgent();
+        Db("update UserMaster set email_ID = null where Emp_ID = $1", a.EmpId);
         var byMobile = Call("GetAgencyByMobile", "mobile", a.Mobile);
+        Assert.Equal("", byMobile.V("email_ID"));
         Assert.Equal(a.AgencyCode, byMobile.V("Agency_Code"));
         Assert.Equal(a.EmpId, byMobile.I("Emp_ID"));
         string sender = Fresh("S");
@@ -127,11 +130,14 @@ public class AccountsTests
         var senders = listed[0].All("SenderID_Properties").ToDictionary(s => s.V("SenderID"), s => s.V("Status"));
         Assert.Equal(new Dictionary<string, string> { [mine] = "Y", [theirs] = "N" }, senders);
 
-        var changed = Employee(a.AgencyId, mobile, "x@example.com", "pw", "", theirs);
+        Assert.Empty(listed[0].V("password"));
+        var changed = Employee(a.AgencyId, mobile, "x@example.com", listed[0].V("password"), "", theirs);
         changed = new Xml(changed.Text.Replace("<a:Emp_Type_ID>", $"<a:Emp_ID>{emp}</a:Emp_ID><a:Emp_Type_ID>"));
         Assert.Equal(1, Call("EmployeeMaster_modify", "InsertRecord", changed).I("EmployeeMaster_modifyResult"));
         listed = Call("getEmployeeMaster", "AgentId", a.AgencyId).All("EmployeeMaster");
         Assert.Equal("x@example.com", listed[0].V("email_ID"));
+        Assert.Equal((new DateTime(2020, 1, 1), new DateTime(1990, 5, 6)), (DateTime.Parse(listed[0].V("DOJ")), DateTime.Parse(listed[0].V("DOB"))));
+        Assert.Equal(emp, Call("IsValidUser", "userName", mobile, "passWord", "pw", "agentCode", "").I("Emp_ID"));
         Assert.Equal("Y", listed[0].All("SenderID_Properties").Single(s => s.V("SenderID") == theirs).V("Status"));
         Assert.Equal(1, Call("EmployeeMaster_delete", "Emp_ID", emp).I("EmployeeMaster_deleteResult"));
         Assert.Single(Call("getEmployeeMaster", "AgentId", a.AgencyId).All("EmployeeMaster"));

@@ -28,7 +28,7 @@ public class CampaignsTests
         Assert.Equal("Transaction Successful2", Send("SendSMS", a, "cb", "Hi <<Name>>", cat + ","));
         Assert.Equal(new[] { "Hi Ravi", "Hi Uma" }, Column("select Message from SMS_Campaign_Trans where CampaignID = $1 order by MobileNo", LastCampaign("SMS_Campaign_Master", a)));
 
-        string sheet = UploadExcel(a, Xlsx(new[] { "Name", "Mobile" }, new[] { "Mani", "9876500015" }, new[] { "Short", "123" }), ".xlsx");
+        string sheet = UploadExcel(a, Xlsx(new[] { "Name", "Mobile", "Full Name" }, new[] { "Mani", "9876500015", "Mani Rao" }, new[] { "Short", "123", "" }), ".xlsx");
         Assert.Equal("Transaction Successful1", Send("SendSMS", a, "excel", "Dear <<Name>>", sheet, "Mobile"));
         Assert.Equal(new[] { "Dear Mani" }, Column("select Message from SMS_Campaign_Trans where CampaignID = $1", LastCampaign("SMS_Campaign_Master", a)));
 
@@ -50,6 +50,8 @@ public class CampaignsTests
         Assert.Equal(new[] { "9876500021 Ravi", "9876500022 Uma" }, contacts.Select(c => c.V("Label1") + " " + c.V("Label3")));
         Assert.Equal("Welcome", (string)Db("select Message from SMS_Templates where TemplateName = $1", template));
 
+        string xlsx = UploadExcel(a, Xlsx(new[] { "Mobile", "Full Name" }, new[] { "9876500024", "Uma Rao" }), ".xlsx");
+        Assert.Equal("Transaction Successful 1", Send("SendSMSNew", a, "excel", "Hi", xlsx, "Mobile", "lang", "English"));
         string xls = UploadExcel(a, Xls(new[] { "Mobile" }, new[] { "9876500023" }), ".xls");
         Assert.Throws<SoapFault>(() => Send("SendSMSNew", a, "excel", "Hi", xls, "Mobile", "lang", "English"));
     }
@@ -59,7 +61,7 @@ public class CampaignsTests
     {
         Agent a = NewAgent();
         int cat = NewCategory(a, ("Ravi", "9876500031", ""), ("Uma", "9876500032", ""));
-        string sheet = UploadExcel(a, Xlsx(new[] { "Mobile" }, new[] { "9876500033" }, new[] { "9876500034" }, new[] { "12" }), ".xlsx");
+        string sheet = UploadExcel(a, Xlsx(new[] { "Mobile", "Given Name" }, new[] { "9876500033", "Ravi" }, new[] { "9876500034", "" }, new[] { "12", "" }), ".xlsx");
         List<string> Numbers() => Column("select MobileNo from Voice_Campaign_Trans where CampaignID = $1 order by MobileNo", LastCampaign("Voice_Campaign_Master", a));
 
         Assert.Equal("Transaction Successful2", Send("SendVoice", a, "", "hello.wav", "9876500035,9876500036"));
@@ -90,6 +92,9 @@ public class CampaignsTests
         Assert.Equal("Success", Call("UploadVoiceFile", "bt", wav, "filePath", name, "Emp_ID", 1).V("UploadVoiceFileResult"));
         Assert.Equal(wav, File.ReadAllBytes(WebRoot + "voiceUploads/" + name));
         Assert.Equal(wav, File.ReadAllBytes(Path.Combine(WebRoot, "../../.run/ftp", name)));
+        string taken = Fresh("voice") + ".wav";
+        Directory.CreateDirectory(Path.Combine(WebRoot, "../../.run/ftp", taken));
+        Assert.Throws<SoapFault>(() => Call("UploadVoiceFile", "bt", wav, "filePath", taken, "Emp_ID", 1));
         Assert.Equal(2, Call("ExportToVoice", "bt", wav, "whatsAppFile", Fresh("v") + ".wav", "Emp_ID", 1).I("ExportToVoiceResult"));
     }
 
@@ -118,7 +123,7 @@ public class CampaignsTests
         Assert.Equal(new[] { "Hi Ravi" }, Column("select Message from WhatsApp_Campaign_Trans where CampaignID = $1", LastCampaign("WhatsApp_Campaign_Master", a)));
         Assert.Equal("Blank Message Not valid", WhatsApp("cb", "", "", cat + ","));
         Assert.Equal("Transaction Successful 1", WhatsApp("cb", "", "card.png", cat + ","));
-        string sheet = UploadExcel(a, Xlsx(new[] { "Name", "Mobile" }, new[] { "Mani", "9876500044" }), ".xlsx");
+        string sheet = UploadExcel(a, Xlsx(new[] { "Name", "Mobile", "Full Name" }, new[] { "Mani", "9876500044", "Mani Rao" }), ".xlsx");
         Assert.Equal("Transaction Successful 1", WhatsApp("excel", "Dear <<Name>>", "", sheet, "Mobile"));
         Assert.Equal(new[] { "Dear Mani" }, Column("select Message from WhatsApp_Campaign_Trans where CampaignID = $1", LastCampaign("WhatsApp_Campaign_Master", a)));
         var outbox = Call("getOutBox", "Emp_ID", a.EmpId, "frdt", DateTime.Today.AddDays(-1), "todt", DateTime.Today.AddDays(1), "ttype", "WhatsApp").All("SMS_Campaign_Properties");
@@ -196,10 +201,10 @@ public class CampaignsTests
         Assert.Equal(0, Call("OutBox_Delete", "CampaignId", id, "service", "SMS").I("OutBox_DeleteResult"));
     }
 
-    static Xml Invitation(Agent a, int category, string voucher, double usedFromBalance, double toPay) =>
+    static Xml Invitation(Agent a, int category, string voucher, double usedFromBalance, double toPay, int hour = 5) =>
         Obj("Amt_used_FromBalance", usedFromBalance, "Emp_ID", a.EmpId, "SernderID", "SNDR", "Voucher_Code", voucher, "ampm", "PM", "ampm2", "AM", "ampm3", "AM",
             "contactBookIds", category + ",", "couponAmount", 50.0, "emailEntries", List("Emails", Obj("section_Id", 1, "section_title", "typed@example.com")),
-            "emailFile", "", "emailMessage", "Please come", "emailSubject", "Wedding", "email_one", true, "hh1", 5, "hh2", 0, "hh3", 0,
+            "emailFile", "", "emailMessage", "Please come", "emailSubject", "Wedding", "email_one", true, "hh1", hour, "hh2", 0, "hh3", 0,
             "inviFile", "", "isLocSelected", false, "lang", "English", "mm1", 30, "mm2", 0, "mm3", 0,
             "mobnoEntries", List("Mobiles", Obj("section_Id", 1, "section_title", "9876500089")), "notimes", 1, "senderEmail", "me@example.com",
             "senderName", "Me", "smsMessage", "Dear <<Name>>, please come", "sms_one", true, "tdate1", DateTime.Today.AddDays(3).ToString("dd-MM-yyyy"),
@@ -247,9 +252,10 @@ public class CampaignsTests
     {
         Agent a = NewAgent();
         int cat = NewCategory(a, ("Ravi", "9876500091", ""));
-        string reply = Call("SaveInvitation", "inv", Invitation(a, cat, "", 20, 150)).V("SaveInvitationResult");
+        string reply = Call("SaveInvitation", "inv", Invitation(a, cat, "", 20, 150, hour: 12)).V("SaveInvitationResult");
         int payId = int.Parse(reply.Split(',')[1]);
-        Assert.All(Call("getInvitationsOutBox", "Emp_ID", a.EmpId).All("SMS_Campaign_Properties"), c => Assert.Equal("Not Paid", c.V("Campaign_Status")));
+        var outbox = Call("getInvitationsOutBox", "Emp_ID", a.EmpId).All("SMS_Campaign_Properties");
+        Assert.All(outbox, c => Assert.Equal(("Not Paid", DateTime.Today.AddDays(3).AddHours(12.5)), (c.V("Campaign_Status"), DateTime.Parse(c.V("ScheduleDateTime")))));
         Db("update user_account set Used = 150 where PayID = $1", payId);
         Assert.All(Call("getInvitationsOutBox", "Emp_ID", a.EmpId).All("SMS_Campaign_Properties"), c => Assert.Equal("Not Approved", c.V("Campaign_Status")));
 

@@ -27,7 +27,7 @@ namespace FenviTo
 
         public string SendVoiceNew(string type, string pathh,  DateTime scdt, DateTime sctime, string file,  int Emp_ID,string MobileCol)
         {
-            System.IO.File.WriteAllText(@"C:\Development\Voice_link_2.txt", "voice");
+            getLog().Debug("Voice_link_2: voice");
             string Mobile = "";
             DateTime schdTime = System.Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
             schdTime = schdTime.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
@@ -54,7 +54,7 @@ namespace FenviTo
                 {
                     return "Phone Number's column not found";
                 }
-                System.IO.File.WriteAllText(@"C:\Development\Voice_link_mobileCol.txt", mCol);
+                getLog().Debug("Voice_link_mobileCol: " + mCol);
 
                 foreach (string cat in ctlist.Split(','))
                 {
@@ -64,7 +64,7 @@ namespace FenviTo
                     {
                         Mobile += dr[mCol].ToString() + ",";
                         MobileCount += 1;
-                        System.IO.File.WriteAllText(@"C:\Development\Voice_link_PhoneNumbers.txt", Mobile);
+                        getLog().Debug("Voice_link_PhoneNumbers: " + Mobile);
                     }
                 }
 
@@ -84,7 +84,7 @@ namespace FenviTo
                 }
                 if (MobileCol == null) MobileCol = "Mobile";
                 if (MobileCol == "") MobileCol = "Mobile";
-                file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
+                file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
                 Workbook workbook = new Workbook();
                 if (file.EndsWith("xls")) throw new Exception("Excel 97 and 2003 format not supported. Select .xlsx file");
                 workbook.LoadFromFile(file, ExcelVersion.Version2007);
@@ -99,7 +99,8 @@ namespace FenviTo
                     foreach (DataColumn dc in dt.Columns)
                     {
                         colnames += dc.ColumnName + ",";
-                        if (dt.Select(dc.ColumnName + " is null").Length + dt.Select(dc.ColumnName + " =''").Length == dt.Rows.Count)
+                        string colExpr = "[" + dc.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
+                        if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                         {
                             dt.Columns.Remove(dc);
                             removed = true;
@@ -178,7 +179,7 @@ namespace FenviTo
                                 else if (cls.Label9 == dc.ColumnName) cp.Label9 = myRo[dc.ColumnName].ToString();
                                 else if (cls.Label10 == dc.ColumnName) cp.Label10 = myRo[dc.ColumnName].ToString();
                                 else if (cls.Label11 == dc.ColumnName) cp.Label11 = myRo[dc.ColumnName].ToString();
-                                else if (cls.Label12 == dc.ColumnName) cp.Label2 = myRo[dc.ColumnName].ToString();
+                                else if (cls.Label12 == dc.ColumnName) cp.Label12 = myRo[dc.ColumnName].ToString();
                             }
 
                             Contacts_insert(cp);
@@ -235,7 +236,7 @@ namespace FenviTo
                                 else if (cls.Label9_Type == "Mobile") cp.Label9 = collable;
                                 else if (cls.Label10_Type == "Mobile") cp.Label10 = collable;
                                 else if (cls.Label11_Type == "Mobile") cp.Label11 = collable;
-                                else if (cls.Label12_Type == "Mobile") cp.Label2 = collable;
+                                else if (cls.Label12_Type == "Mobile") cp.Label12 = collable;
                             }
                             else
                             {
@@ -250,7 +251,7 @@ namespace FenviTo
                                 else if (cls.Label9.Contains("Name")) cp.Label9 = collable;
                                 else if (cls.Label10.Contains("Name")) cp.Label10 = collable;
                                 else if (cls.Label11.Contains("Name")) cp.Label11 = collable;
-                                else if (cls.Label12.Contains("Name")) cp.Label2 = collable;
+                                else if (cls.Label12.Contains("Name")) cp.Label12 = collable;
                             }
                             loopcount++;
                         }
@@ -266,7 +267,7 @@ namespace FenviTo
             else
             {
                 Mobile = Mobile.Substring(0, Mobile.Length - 1);
-                System.IO.File.WriteAllText(@"C:\Development\Voice_link_PhoneNumbers2.txt", Mobile);
+                getLog().Debug("Voice_link_PhoneNumbers2: " + Mobile);
                 try
                 {
                     using (SqlConnection conn = ConnectionClass.GetRemoteSqlConnection())
@@ -286,7 +287,8 @@ namespace FenviTo
                         cmd.Parameters.Add("@Return", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
                         cmd.ExecuteNonQuery();
                         int Return = (int)cmd.Parameters["@Return"].Value;
-                        System.IO.File.WriteAllText(@"C:\Development\Voice_link_ReturnValue.txt", Return.ToString());
+                        getLog().Debug("Voice_link_ReturnValue: " + Return.ToString());
+                        if (Return <= 0) return "Campaign ID not generated";
 
                         Return = (int)cmd.Parameters["@CampaignID"].Value;
                         return "Transaction Successful " + MobileCount.ToString();
@@ -400,7 +402,7 @@ namespace FenviTo
                 }
                 else if (type == "excel")
                 {
-                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
+                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
                     Workbook workbook = new Workbook();
                     if (file.EndsWith("xls")) workbook.LoadFromFile(file, ExcelVersion.Version97to2003);
                     else workbook.LoadFromFile(file, ExcelVersion.Version2007);
@@ -413,7 +415,8 @@ namespace FenviTo
                         removed = false;
                         foreach (DataColumn dc in dt.Columns)
                         {
-                            if (dt.Select(dc.ColumnName + " is null").Length + dt.Select(dc.ColumnName + " =''").Length == dt.Rows.Count)
+                            string colExpr = "[" + dc.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
+                            if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                             {
                                 dt.Columns.Remove(dc);
                                 removed = true;
@@ -504,7 +507,7 @@ namespace FenviTo
                 cmd.Parameters.AddWithValue("@Message", msg);
                 cmd.Parameters.AddWithValue("@No_Credits", SMScount);
                 int ret = cmd.ExecuteNonQuery();
-                System.IO.File.WriteAllText(@"C:\Development\InsertSMSRec_Inside.txt", " myRo[mobileCol].ToString()" + mobileNo.ToString() + "ContactMessage" + msg);
+                getLog().Debug("InsertSMSRec_Inside: " + " myRo[mobileCol].ToString()" + mobileNo.ToString() + "ContactMessage" + msg);
 
                 if (ret == 1) return 1;
 
@@ -562,7 +565,7 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                System.IO.File.WriteAllText(@"C:\Development\bal_error.txt", ex.Message);
+                getLog().Error("bal_error: " + ex.Message);
                 throw new Exception(ex.Message);
             }
 
@@ -711,7 +714,7 @@ namespace FenviTo
                     Return = cmd.ExecuteNonQuery();
 
                     Return = (int)cmd.Parameters["@Return"].Value;
-                    if (Return > 0) return rnd;
+                    if (Return > 0) return 1;
                     return 0;
                 }
             }

@@ -20,7 +20,7 @@ namespace FenviTo
         [OperationContract]
         public string SendWhatsAppNew(string type, string message, string pathh, DateTime scdt, DateTime sctime, string file, int Emp_ID, string MobileCol)
         {
-            System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_11.txt", "entered");
+            getLog().Debug("WhatsApp_Insert_11: entered");
             DateTime dt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
             dt = dt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
             int SMS_Campaign_ID;
@@ -41,17 +41,17 @@ namespace FenviTo
             }
             else if (type == "cb")
             {
-                System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_type.txt", type + "CatID before" + file);
+                getLog().Debug("WhatsApp_Insert_type: " + type + "CatID before" + file);
                 string cat_ids = file.Substring(0, file.Length - 1);
-                System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_catIDs.txt", cat_ids);
+                getLog().Debug("WhatsApp_Insert_catIDs: " + cat_ids);
                 DataTable dt_contacts = getContacts_Table(Emp_ID);
                 DataRow[] dr;
                 string mobileColumnName = "";
-                System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_blankmessage1.txt", mobileColumnName);
+                getLog().Debug("WhatsApp_Insert_blankmessage1: " + mobileColumnName);
                 string message_final = SMScolumnsReplacement(Emp_ID, message, ref mobileColumnName);
                 if (mobileColumnName == "")
                 {
-                    System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_blankmessage2.txt", mobileColumnName);
+                    getLog().Debug("WhatsApp_Insert_blankmessage2: " + mobileColumnName);
                     return "Mobile Number's column not found";
                 }
                 if (message_final == "")
@@ -61,7 +61,7 @@ namespace FenviTo
                 }
                 foreach (string cat_id in cat_ids.Split(','))
                 {
-                    System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_blankmessage3.txt", mobileColumnName);
+                    getLog().Debug("WhatsApp_Insert_blankmessage3: " + mobileColumnName);
                     string message_modified = message_final;
                     dr = dt_contacts.Select("Category_ID=" + Convert.ToInt32(cat_id), "");
                     foreach (DataRow row in dr)
@@ -82,7 +82,7 @@ namespace FenviTo
                             message_modified = message_modified.Replace("<<Label11>>", (row["Label11"] is DBNull ? "" : row["Label11"].ToString()));
                             message_modified = message_modified.Replace("<<Label12>>", (row["Label12"] is DBNull ? "" : row["Label12"].ToString()));
                         }
-                        System.IO.File.WriteAllText(@"C:\Development\WhatsApp_Insert_2.txt", row[mobileColumnName].ToString() + "path" + pathh + "ContactMessage" + message_modified);
+                        getLog().Debug("WhatsApp_Insert_2: " + row[mobileColumnName].ToString() + "path" + pathh + "ContactMessage" + message_modified);
                         flag = InsertWhatsAppRec(SMS_Campaign_ID, row[mobileColumnName].ToString(), pathh, message_modified);
                         if (flag == 1)
                             count++;
@@ -103,7 +103,7 @@ namespace FenviTo
                     MobileCol = "Mobile";
                 if (MobileCol == "")
                     MobileCol = "Mobile";
-                file = System.Web.HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
+                file = System.Web.HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
                 Workbook book = new Workbook();
 
                 if (file.EndsWith("xls"))
@@ -120,7 +120,8 @@ namespace FenviTo
                     {
                         mobileNumberColumns = mobileNumberColumns + dc.ColumnName + ",";
 
-                        if (dt_excel.Select(dc.ColumnName + " is null").Length + dt_excel.Select(dc.ColumnName + " =''").Length == dt_excel.Rows.Count)
+                        string colExpr = "[" + dc.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
+                        if (dt_excel.Select(colExpr + " is null").Length + dt_excel.Select(colExpr + " =''").Length == dt_excel.Rows.Count)
                         {
                             dt_excel.Columns.Remove(dc);
                             goto labl;
@@ -161,7 +162,7 @@ namespace FenviTo
             }
             else
             {
-                System.IO.File.WriteAllText(@"C:\Development\WhatsTying_Send_4.txt", file);
+                getLog().Debug("WhatsTying_Send_4: " + file);
 
                 foreach (string mob in file.Split(','))
                 {
@@ -210,7 +211,7 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                System.IO.File.WriteAllText(@"C:\Development\bal_error.txt", ex.Message);
+                getLog().Error("bal_error: " + ex.Message);
                 throw new Exception(ex.Message);
             }
         }
@@ -237,7 +238,7 @@ namespace FenviTo
             }
             else if (type == "cb")
             {
-                System.IO.File.WriteAllText(@"C:\Development\enterCB.txt", " email column ");
+                getLog().Debug("enterCB:  email column ");
                 string cat_ids = file.Substring(0, file.Length - 1);
                 DataTable dt_contacts = getContacts_Table(Emp_ID);
                 DataRow[] dr;
@@ -246,7 +247,7 @@ namespace FenviTo
                 string emailColumnName = "";
 
                 string message_final = EmailcolumnsReplacement(Emp_ID, message, ref emailColumnName);
-                System.IO.File.WriteAllText(@"C:\Development\SMS_Insert_cb2.txt", "email column " + emailColumnName);
+                getLog().Debug("SMS_Insert_cb2: " + "email column " + emailColumnName);
                 if (emailColumnName == "")
                 {
                     return "Email Address column not found";
@@ -260,7 +261,7 @@ namespace FenviTo
                     foreach (DataRow row in dr)
                     {
                         short flag = 0;
-                        System.IO.File.WriteAllText(@"C:\Development\SMS_Insert_mo2.txt", " email address " + row[emailColumnName].ToString());
+                        getLog().Debug("SMS_Insert_mo2: " + " email address " + row[emailColumnName].ToString());
                         if (row[emailColumnName].ToString() != "" & row[emailColumnName].ToString() != null)
                         {
                             if (row[emailColumnName].ToString().Length > 0)
@@ -274,7 +275,7 @@ namespace FenviTo
             else if (type == "excel")
             {
                 MobileCol = "Email";
-                file = System.Web.HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
+                file = System.Web.HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
                 Workbook book = new Workbook();
 
                 if (file.EndsWith("xls"))
@@ -349,7 +350,7 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                System.IO.File.WriteAllText(@"C:\Development\SMS_Insert_1.txt", ex.Message);
+                getLog().Error("SMS_Insert_1: " + ex.Message);
                 return 0;
             }
 
@@ -414,7 +415,7 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                System.IO.File.WriteAllText(@"C:\Development\bal_error.txt", ex.Message);
+                getLog().Error("bal_error: " + ex.Message);
                 throw new Exception(ex.Message);
             }
         }

@@ -273,7 +273,7 @@ namespace FenviTo
             if (clp == null)
                 return null;
             List<myExcelContacts_Properties> cplist = new List<myExcelContacts_Properties> { };
-            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(ExcelFile);
             Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
 
             if (ExcelFile.EndsWith("xls"))
@@ -551,7 +551,7 @@ namespace FenviTo
         public string GetExcelRows(int Agency_ID,string ExcelFile)
         {
 
-            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(ExcelFile);
             Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
 
             if (ExcelFile.EndsWith("xls"))
@@ -578,7 +578,7 @@ namespace FenviTo
         public string GetExcelContent(int Agency_ID, string ExcelFile)
         {
 
-            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(ExcelFile);
             Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
 
             if (ExcelFile.EndsWith("xls"))
@@ -615,7 +615,7 @@ namespace FenviTo
         public string UploadVoiceFile(byte[] bt, string filePath, int Emp_ID)
         {
             string filepath1 = filePath;
-            filePath = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + filePath;
+            filePath = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + Path.GetFileName(filePath);
             FileStream fileStream = null;
             BinaryWriter Writer = null;
             fileStream = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -639,7 +639,8 @@ namespace FenviTo
             }
             catch (Exception _Exception)
             {
-                File.WriteAllText(@"D:\WebSites\CM_Angular\ftpupload.txt", filepath1 + "-" + _Exception.Message);
+                getLog().Error("ftpupload: " + filepath1 + "-" + _Exception.Message);
+                throw new Exception(_Exception.Message);
             }
             return "Success";
         }

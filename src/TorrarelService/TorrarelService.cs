@@ -20,7 +20,7 @@ namespace FenviTo
         [OperationContract]
         public string  SendSMSNew( string type, string message, string senderID, DateTime scdt, DateTime sctime, string file, int Emp_ID, string MobileCol,string lang)
         {
-            File.WriteAllText("C:\\Development\\cbSMS.txt", "file" + file + "type" + type);
+            getLog().Debug("cbSMS: " + "file" + file + "type" + type);
             DateTime strt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
             strt = strt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
             if (MobileCol == null) MobileCol = "";
@@ -88,7 +88,7 @@ namespace FenviTo
                             msg = msg.Replace("<<Label10>>", (drr["Label10"] is DBNull ? "" : drr["Label10"].ToString()));
                             msg = msg.Replace("<<Label11>>", (drr["Label11"] is DBNull ? "" : drr["Label11"].ToString()));
                             msg = msg.Replace("<<Label12>>", (drr["Label12"] is DBNull ? "" : drr["Label12"].ToString()));
-                            File.WriteAllText("C:\\Development\\InsertSMSRec.txt", " myRo[mobileCol].ToString()" + drr[mobilecolmn].ToString() + "ContactMessage" + msg);
+                            getLog().Debug("InsertSMSRec: " + " myRo[mobileCol].ToString()" + drr[mobilecolmn].ToString() + "ContactMessage" + msg);
                             short ssss = InsertSMSRec(id, drr[mobilecolmn].ToString(), msg);
                             if (ssss == 1) sentsms++;
                         }
@@ -109,7 +109,7 @@ namespace FenviTo
                     if (MobileCol == null) MobileCol = "Mobile";
                     if (MobileCol == "") MobileCol = "Mobile";
 
-                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
+                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
 
                     Spire.Xls.Workbook book1 = new Spire.Xls.Workbook();
                     if (file.EndsWith("xls")) throw new Exception("Excel 97 and 2003 format not supported. Select .xlsx file");
@@ -129,7 +129,8 @@ namespace FenviTo
                         foreach (DataColumn cl in dt.Columns)
                         {
                             oldcolss += cl.ColumnName + ",";
-                            if (dt.Select(cl.ColumnName + " is null").Length + dt.Select(cl.ColumnName + " =''").Length == dt.Rows.Count)
+                            string colExpr = "[" + cl.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
+                            if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                             {
                                 dt.Columns.Remove(cl);
                                 removed = true;
@@ -388,7 +389,7 @@ namespace FenviTo
                 }
                 else if (type == "excel")
                 {
-                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + file;
+                    file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
 
                     Spire.Xls.Workbook book1 = new Spire.Xls.Workbook();
                     if (file.EndsWith("xls")) book1.LoadFromFile(file, Spire.Xls.ExcelVersion.Version97to2003);
@@ -403,7 +404,8 @@ namespace FenviTo
                         removed = false;
                         foreach (DataColumn cl in dt.Columns)
                         {
-                            if (dt.Select(cl.ColumnName + " is null").Length + dt.Select(cl.ColumnName + " =''").Length == dt.Rows.Count)
+                            string colExpr = "[" + cl.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
+                            if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                             {
                                 dt.Columns.Remove(cl);
                                 removed = true;
@@ -486,7 +488,7 @@ namespace FenviTo
             }
             catch (Exception e)
             {
-                File.WriteAllText("C:\\Development\\bal_error.txt", e.Message);
+                getLog().Error("bal_error: " + e.Message);
                 throw new Exception(e.Message); 
             }
         }
@@ -522,14 +524,14 @@ namespace FenviTo
             }
             catch (Exception e)
             {
-                File.WriteAllText("C:\\Development\\WhatsApp_Insert_1.txt", e.Message);
+                getLog().Error("WhatsApp_Insert_1: " + e.Message);
                 return 0;
             }
         }
 
         private short  InsertWhatsAppRec(int CampaignID, string mobileNo, string Patth, string msg)
         {
-            File.WriteAllText("C:\\Development\\WhatsAppInsertTrans2.txt", CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
+            getLog().Debug("WhatsAppInsertTrans2: " + CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
             int i = 0;
             if(Patth==null)
             {
@@ -546,10 +548,10 @@ namespace FenviTo
                 {
                     con.Open();
                     
-                    File.WriteAllText("C:\\Development\\WhatsAppInsertTrans1.txt", CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
+                    getLog().Debug("WhatsAppInsertTrans1: " + CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
                     SqlCommand cmd = new SqlCommand("insert into WhatsApp_Campaign_Trans(CampaignID,DeliveryStatus,MobileNo,Path,Message,No_Credits) values(@CampaignID,@DeliveryStatus,@MobileNo,@Patth,@Message,@No_Credits)", con);
                     
-                    File.WriteAllText("C:\\Development\\WhatsAppInsertTrans2.txt", CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
+                    getLog().Debug("WhatsAppInsertTrans2: " + CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
                     cmd.Parameters.AddWithValue("@CampaignID", CampaignID);
                     cmd.Parameters.AddWithValue("@DeliveryStatus", "NS");
                     cmd.Parameters.AddWithValue("@MobileNo", mobileNo);
@@ -557,14 +559,14 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Message", msg);
                     cmd.Parameters.AddWithValue("@No_Credits", 1);
                     i = cmd.ExecuteNonQuery();
-                    File.WriteAllText("C:\\Development\\WhatsAppInsertTrans3.txt", CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
+                    getLog().Debug("WhatsAppInsertTrans3: " + CampaignID + "-" + Patth + "-" + mobileNo + "-" + msg);
                   
                     
                 }
                 catch (Exception ex)
                 {
 
-                    File.WriteAllText("C:\\Development\\WhatsAppInsertTrans4.txt",  ex.Message);
+                    getLog().Error("WhatsAppInsertTrans4: " + ex.Message);
                 }
                 if (i == 1) return 1; else return 0;
             }

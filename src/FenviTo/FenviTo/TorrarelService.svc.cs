@@ -137,11 +137,11 @@ namespace FenviTo
             DateTime dt = Convert.ToDateTime(tdate1);
             if (ampm == "AM")
             {
-                dt = dt.AddHours(hh1).AddMinutes(mm1);
+                dt = dt.AddHours(hh1 % 12).AddMinutes(mm1);
             }
             else
             {
-                dt = dt.AddHours(12 + hh1).AddMinutes(mm1);
+                dt = dt.AddHours(12 + hh1 % 12).AddMinutes(mm1);
             }
             return dt;
         }
@@ -169,7 +169,7 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                System.IO.File.WriteAllText(@"C:\Development\SMS_Insert_1.txt", ex.Message);
+                getLog().Error("SMS_Insert_1: " + ex.Message);
                 return 0;
             }
         }
@@ -484,7 +484,7 @@ namespace FenviTo
                 using (SqlConnection MyConn = ConnectionClass.GetRemoteSqlConnection())
                 {
                     SqlDataAdapter myDataAdapter1 = new SqlDataAdapter();
-                    File.WriteAllText(@"C:\Development\ERRValue.txt", Emp_ID.ToString());
+                    getLog().Debug("ERRValue: " + Emp_ID.ToString());
                     SqlCommand myCmd1 = new SqlCommand("select * from e_GiftVoucher_Trans where Voucher_Code=@Voucher_Code and Emp_ID=" + Emp_ID + "");
                     myCmd1.Parameters.AddWithValue("@Voucher_Code", Voucher_Code ?? "");
                     MyConn.Open();
@@ -501,7 +501,7 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                File.WriteAllText(@"C:\Development\ERRValue.txt", ex.ToString());
+                getLog().Error("ERRValue: " + ex.ToString());
                 return false;
             }
         }
@@ -535,7 +535,7 @@ namespace FenviTo
 
         private bool IsPaid(int Pay_ID)
         {
-            System.IO.File.WriteAllText(@"C:\Development\ISPAidIN.txt", "IN1");
+            getLog().Debug("ISPAidIN: IN1");
             using (SqlConnection MyConn = ConnectionClass.GetRemoteSqlConnection())
             {
                 DataTable dt = new DataTable();
@@ -550,12 +550,12 @@ namespace FenviTo
 
                 if (dt.Rows.Count > 0)
                 {
-                    System.IO.File.WriteAllText(@"C:\Development\ISPAidIN.txt", "IN2");
+                    getLog().Debug("ISPAidIN: IN2");
                     if (dt.Rows[0][1] is DBNull)
                     {
                         if (dt.Rows[0][0] is DBNull)
                         {
-                            System.IO.File.WriteAllText(@"C:\Development\ISPAidIN.txt", "IN3");
+                            getLog().Debug("ISPAidIN: IN3");
                             MyConn.Close();
                             return false;
                         }
@@ -565,7 +565,7 @@ namespace FenviTo
                     {
                         if (Convert.ToInt16(dt.Rows[0][1])==0)
                         {
-                            System.IO.File.WriteAllText(@"C:\Development\ISPAidIN.txt", "IN4");
+                            getLog().Debug("ISPAidIN: IN4");
                             MyConn.Close();
                             return true; 
                         }
@@ -577,7 +577,7 @@ namespace FenviTo
                             }
                             else
                             {
-                                System.IO.File.WriteAllText(@"C:\Development\ISPAidIN.txt", "IN5");
+                                getLog().Debug("ISPAidIN: IN5");
                                 amount = Convert.ToDouble(dt.Rows[0][0]);
                             }
                         }                       
@@ -608,7 +608,7 @@ namespace FenviTo
                 }
                 else
                 {
-                    System.IO.File.WriteAllText(@"C:\Development\ISPAidIN.txt", "IN6");
+                    getLog().Debug("ISPAidIN: IN6");
                     usedAmt = Convert.ToDouble(dt.Rows[0][0]);
                 }
                 MyConn.Close();

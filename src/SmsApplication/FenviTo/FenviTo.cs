@@ -29,7 +29,7 @@ namespace FenviTo
         [OperationContract]
         public List<ExcelColumn_Properties> ExportToExcel(byte[] bt, string ExcelFile, int Emp_ID)
         {
-            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + ExcelFile;
+            ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(ExcelFile);
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(ExcelFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -410,7 +410,7 @@ namespace FenviTo
                 dtUniqueTransDt.Columns.Add("PayID", typeof(int));
                 dtUniqueTransDt.Columns.Add("tdate", typeof(string));
                 dtUniqueTransDt.Columns.Add("tschedule", typeof(string));
-                System.IO.File.WriteAllText(@"C:\Development\begining.txt", "bbb");
+                getLog().Debug("begining: bbb");
 
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -426,13 +426,13 @@ namespace FenviTo
                     {
                         if(IsPaid(Convert.ToInt32(dr["PayID"])))
                         {
-                            System.IO.File.WriteAllText(@"C:\Development\ISPAid.txt", "TRUE");
+                            getLog().Debug("ISPAid: TRUE");
                             rightRow["Campaign_Status"] = "Not Approved";
                         }
                           else
                         {
                             rightRow["Campaign_Status"] = "Not Paid";
-                            System.IO.File.WriteAllText(@"C:\Development\ISPAid1.txt", "false");
+                            getLog().Debug("ISPAid1: false");
                         }
                                
                     }
@@ -449,7 +449,7 @@ namespace FenviTo
                                     if (dr["Campaign_Status"].ToString() == "RJ")
                                         rightRow["Campaign_Status"] = "Rejected";
 
-                    System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_INDate.txt","- " + rightRow["TdateTime"].ToString() + "--" +  Convert.ToDateTime(rightRow["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "--" + Convert.ToDateTime(rightRow["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss"));
+                    getLog().Debug("uniqueTransDt_INDate: " + "- " + rightRow["TdateTime"].ToString() + "--" +  Convert.ToDateTime(rightRow["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "--" + Convert.ToDateTime(rightRow["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss"));
 
                     dtUniqueTransDt.Rows.Add(rightRow);
 
@@ -527,7 +527,7 @@ namespace FenviTo
 
                 }
 
-                System.IO.File.WriteAllText(@"C:\Development\TransDt_Rows.txt", dtUniqueTransDt.Rows.Count.ToString());
+                getLog().Debug("TransDt_Rows: " + dtUniqueTransDt.Rows.Count.ToString());
 
                 DataTable CloneuniqueTransDt = new DataTable();
                 CloneuniqueTransDt.Columns.Add("uniqueTdate", typeof(DateTime));
@@ -542,7 +542,7 @@ namespace FenviTo
                foreach(DataRow dr in dtUniqueTransDt.Select())
                 {
 
-                    System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_IN1.txt", Convert.ToString(Convert.ToDateTime(dr["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss")) + "In One " + dr["TdateTime"].ToString());
+                    getLog().Debug("uniqueTransDt_IN1: " + Convert.ToString(Convert.ToDateTime(dr["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss")) + "In One " + dr["TdateTime"].ToString());
 
                     DataRow[] firstRows = CloneuniqueTransDt.Select("uniqueTdate='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss") + "'");
                     bool secondrow = true;
@@ -555,7 +555,7 @@ namespace FenviTo
                         foreach (DataRow idr in rightRows)
                         {
 
-                            System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_IN2.txt", rightRows[0][0].ToString() + " irow " + dr["TdateTime"].ToString());
+                            getLog().Debug("uniqueTransDt_IN2: " + rightRows[0][0].ToString() + " irow " + dr["TdateTime"].ToString());
 
                             DataRow[] cdr = CloneuniqueTransDt.Select("uniqueTdate='" + Convert.ToDateTime(dr["TdateTime"]).ToString("yyyy-MM-dd HH:mm:ss")+ "' and uniqueSdate='" + Convert.ToDateTime(idr["ScheduleDateTime"]).ToString("yyyy-MM-dd HH:mm:ss")+ "'");
 
@@ -602,11 +602,11 @@ namespace FenviTo
                     }
                     else
                     {
-                        System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_ELSE1.txt", firstRows[0][0].ToString());
+                        getLog().Debug("uniqueTransDt_ELSE1: " + firstRows[0][0].ToString());
                     }
 
                 }
-                System.IO.File.WriteAllText(@"C:\Development\uniqueTransDt_Rows.txt", CloneuniqueTransDt.Rows.Count.ToString());
+                getLog().Debug("uniqueTransDt_Rows: " + CloneuniqueTransDt.Rows.Count.ToString());
                 
 
                 IEnumerable<SMS_Campaign_Properties> querymasterdata = from row in CloneuniqueTransDt.Select("", "uniqueTdate desc").AsEnumerable()
@@ -657,7 +657,7 @@ namespace FenviTo
             string shortRec = ProfileFile;
 
             getLog().Info("profile" + shortRec);
-            ProfileFile = HttpRuntime.AppDomainAppPath + "ProfileUploads" + "/" + ProfileFile;
+            ProfileFile = HttpRuntime.AppDomainAppPath + "ProfileUploads" + "/" + Path.GetFileName(ProfileFile);
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(ProfileFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -688,7 +688,7 @@ namespace FenviTo
         [OperationContract]
         public string ExportToInvitation(byte[] bt, string InvitationFile, int Emp_ID)
         {
-            InvitationFile = HttpRuntime.AppDomainAppPath + "InvitationUploads" + "/" + InvitationFile;
+            InvitationFile = HttpRuntime.AppDomainAppPath + "InvitationUploads" + "/" + Path.GetFileName(InvitationFile);
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(InvitationFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -706,7 +706,7 @@ namespace FenviTo
         [OperationContract]
         public int ExportToVoice(byte[] bt, string whatsAppFile, int Emp_ID)
         {
-            whatsAppFile = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + whatsAppFile;
+            whatsAppFile = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + Path.GetFileName(whatsAppFile);
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(whatsAppFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -726,14 +726,14 @@ namespace FenviTo
 
             int  duration = Convert.ToInt32(totalSeconds);
 
-            File.WriteAllText(@"C:\Development\Voice_link_Duration.txt", duration.ToString());
+            getLog().Debug("Voice_link_Duration: " + duration.ToString());
             return duration;
         }
 
         [OperationContract]
         public string ExportToEmail(byte[] bt, string EmailFile, int Emp_ID)
         {
-            EmailFile = HttpRuntime.AppDomainAppPath + "emailUploads" + "/" + EmailFile;
+            EmailFile = HttpRuntime.AppDomainAppPath + "emailUploads" + "/" + Path.GetFileName(EmailFile);
             FileStream acFile = null;
             BinaryWriter byreader = null;
             acFile = (FileStream)File.Open(EmailFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);

@@ -184,7 +184,7 @@ namespace FenviTo
                         obj.AlternateContacts = objDataReader["AlternateContacts"] is DBNull ? "" : Convert.ToString(objDataReader["AlternateContacts"]);
                         obj.DOJ = objDataReader["DOJ"] is DBNull ? DateTime.MinValue : Convert.ToDateTime(objDataReader["DOJ"]);
                         obj.DOB = objDataReader["DOB"] is DBNull ? DateTime.MinValue : Convert.ToDateTime(objDataReader["DOB"]);
-                        obj.email_ID = (string)objDataReader["email_ID"];
+                        obj.email_ID = objDataReader["email_ID"] is DBNull ? "" : Convert.ToString(objDataReader["email_ID"]);
                         obj.OtherDetails = objDataReader["OtherDetails"] is DBNull ? "" : Convert.ToString(objDataReader["OtherDetails"]);
                         obj.Reference = objDataReader["Reference"] is DBNull ? "" : Convert.ToString(objDataReader["Reference"]);
                         obj.Status = (string)objDataReader["Status"];
@@ -255,7 +255,7 @@ namespace FenviTo
                         obj.AlternateContacts = objDataReader["AlternateContacts"] is DBNull ? "" : Convert.ToString(objDataReader["AlternateContacts"]);
                         obj.DOJ = objDataReader["DOJ"] is DBNull ? DateTime.MinValue : Convert.ToDateTime(objDataReader["DOJ"]);
                         obj.DOB = objDataReader["DOB"] is DBNull ? DateTime.MinValue : Convert.ToDateTime(objDataReader["DOB"]);
-                        obj.email_ID = (string)objDataReader["email_ID"];
+                        obj.email_ID = objDataReader["email_ID"] is DBNull ? "" : Convert.ToString(objDataReader["email_ID"]);
                         obj.OtherDetails = objDataReader["OtherDetails"] is DBNull ? "" : Convert.ToString(objDataReader["OtherDetails"]);
                         obj.Reference = objDataReader["Reference"] is DBNull ? "" : Convert.ToString(objDataReader["Reference"]);
                         obj.Status = (string)objDataReader["Status"];
@@ -501,8 +501,8 @@ namespace FenviTo
                 cmd.Parameters.AddWithValue("@Address", InsertRecord.Address);
                 cmd.Parameters.AddWithValue("@MobileNumber", InsertRecord.MobileNumber);
                 cmd.Parameters.AddWithValue("@AlternateContacts", InsertRecord.AlternateContacts);
-                cmd.Parameters.AddWithValue("@DOJ", DateTime.Now);
-                cmd.Parameters.AddWithValue("@DOB", DateTime.Now);
+                cmd.Parameters.AddWithValue("@DOJ", InsertRecord.DOJ);
+                cmd.Parameters.AddWithValue("@DOB", InsertRecord.DOB);
                 cmd.Parameters.AddWithValue("@Qualification", InsertRecord.Qualification);
                 cmd.Parameters.AddWithValue("@email_ID", InsertRecord.email_ID);
                 cmd.Parameters.AddWithValue("@Reference", InsertRecord.Reference);
@@ -540,7 +540,7 @@ namespace FenviTo
             {
                 DataTable dt = new DataTable();
                 SqlDataAdapter adpt = new SqlDataAdapter();
-                SqlCommand cmd = new SqlCommand("select Emp_ID,Agency_ID,Emp_Type_ID,Emp_code,password,FirstName,LastName,Address,MobileNumber,AlternateContacts,DOJ,DOB,Qualification,email_ID,Reference,OtherDetails,Profile_Pic,(CASE WHEN STATUS = 'Y' THEN 'Active' ELSE 'Inactive' END) as Status from UserMaster Where Agency_ID=" + AgentId + " order by Emp_ID desc");
+                SqlCommand cmd = new SqlCommand("select Emp_ID,Agency_ID,Emp_Type_ID,Emp_code,FirstName,LastName,Address,MobileNumber,AlternateContacts,DOJ,DOB,Qualification,email_ID,Reference,OtherDetails,Profile_Pic,(CASE WHEN STATUS = 'Y' THEN 'Active' ELSE 'Inactive' END) as Status from UserMaster Where Agency_ID=" + AgentId + " order by Emp_ID desc");
                 cnn.Open();
                 cmd.Connection = cnn;
                 adpt.SelectCommand = cmd;
@@ -553,7 +553,7 @@ namespace FenviTo
                         Agency_ID = row.Field<int>("Agency_ID"),
                         Emp_Type_ID = row.IsNull("Emp_Type_ID") ? 0 : row.Field<int>("Emp_Type_ID"),
                         Emp_code = row.Field<string>("Emp_code"),
-                        password = row.Field<string>("password"),
+                        password = "",
                         FirstName = row.Field<string>("FirstName"),
                         LastName = row.Field<string>("LastName"),
                         Address = row.IsNull("Address") ? "" : row.Field<string>("Address"),
