@@ -507,7 +507,7 @@ namespace FenviTo
                 cmd.Parameters.AddWithValue("@Message", msg);
                 cmd.Parameters.AddWithValue("@No_Credits", SMScount);
                 int ret = cmd.ExecuteNonQuery();
-                getLog().Debug("InsertSMSRec_Inside: " + " myRo[mobileCol].ToString()" + mobileNo.ToString() + "ContactMessage" + msg);
+                getLog().Debug("InsertSMSRec_Inside:  myRo[mobileCol].ToString()" + mobileNo.ToString() + "ContactMessage" + msg);
 
                 if (ret == 1) return 1;
 

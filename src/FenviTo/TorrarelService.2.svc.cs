@@ -247,7 +247,7 @@ namespace FenviTo
                 string emailColumnName = "";
 
                 string message_final = EmailcolumnsReplacement(Emp_ID, message, ref emailColumnName);
-                getLog().Debug("SMS_Insert_cb2: " + "email column " + emailColumnName);
+                getLog().Debug("SMS_Insert_cb2: email column " + emailColumnName);
                 if (emailColumnName == "")
                 {
                     return "Email Address column not found";
@@ -261,7 +261,7 @@ namespace FenviTo
                     foreach (DataRow row in dr)
                     {
                         short flag = 0;
-                        getLog().Debug("SMS_Insert_mo2: " + " email address " + row[emailColumnName].ToString());
+                        getLog().Debug("SMS_Insert_mo2:  email address " + row[emailColumnName].ToString());
                         if (row[emailColumnName].ToString() != "" & row[emailColumnName].ToString() != null)
                         {
                             if (row[emailColumnName].ToString().Length > 0)

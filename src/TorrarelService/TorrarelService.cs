@@ -20,7 +20,7 @@ namespace FenviTo
         [OperationContract]
         public string  SendSMSNew( string type, string message, string senderID, DateTime scdt, DateTime sctime, string file, int Emp_ID, string MobileCol,string lang)
         {
-            getLog().Debug("cbSMS: " + "file" + file + "type" + type);
+            getLog().Debug("cbSMS: file" + file + "type" + type);
             DateTime strt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
             strt = strt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
             if (MobileCol == null) MobileCol = "";
@@ -88,7 +88,7 @@ namespace FenviTo
                             msg = msg.Replace("<<Label10>>", (drr["Label10"] is DBNull ? "" : drr["Label10"].ToString()));
                             msg = msg.Replace("<<Label11>>", (drr["Label11"] is DBNull ? "" : drr["Label11"].ToString()));
                             msg = msg.Replace("<<Label12>>", (drr["Label12"] is DBNull ? "" : drr["Label12"].ToString()));
-                            getLog().Debug("InsertSMSRec: " + " myRo[mobileCol].ToString()" + drr[mobilecolmn].ToString() + "ContactMessage" + msg);
+                            getLog().Debug("InsertSMSRec:  myRo[mobileCol].ToString()" + drr[mobilecolmn].ToString() + "ContactMessage" + msg);
                             short ssss = InsertSMSRec(id, drr[mobilecolmn].ToString(), msg);
                             if (ssss == 1) sentsms++;
                         }

@@ -449,7 +449,7 @@ namespace FenviTo
                                     if (dr["Campaign_Status"].ToString() == "RJ")
                                         rightRow["Campaign_Status"] = "Rejected";
 
-                    getLog().Debug("uniqueTransDt_INDate: " + "- " + rightRow["TdateTime"].ToString() + "--" +  Convert.ToDateTime(rightRow["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "--" + Convert.ToDateTime(rightRow["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss"));
+                    getLog().Debug("uniqueTransDt_INDate: - " + rightRow["TdateTime"].ToString() + "--" +  Convert.ToDateTime(rightRow["TdateTime"]).ToString("yyyy-MM-dd hh:mm:ss") + "--" + Convert.ToDateTime(rightRow["TdateTime"]).ToString("dd-MM-yyyy hh:mm:ss"));
 
                     dtUniqueTransDt.Rows.Add(rightRow);
 
