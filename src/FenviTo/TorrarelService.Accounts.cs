@@ -29,7 +29,7 @@ namespace FenviTo
             if(agentCode.Length>1)
             {
 
-                if (IsVilidOTP(userName,agentCode))
+                if (IsValidOTP(userName,agentCode))
                 {
                     isuserpasswordvalid = true;
                 }
@@ -45,7 +45,7 @@ namespace FenviTo
            
             else
                 {
-                    if (IsVilidPassword(userName, passWord))
+                    if (IsValidPassword(userName, passWord))
                     {
                         isuserpasswordvalid = true;
                     }
@@ -105,7 +105,7 @@ namespace FenviTo
                             obj.OtherDetails = objDataReader["OtherDetails"] is DBNull ? "" : Convert.ToString(objDataReader["OtherDetails"]);
                             obj.Reference = objDataReader["Reference"] is DBNull ? "" : Convert.ToString(objDataReader["Reference"]);
                             obj.Status = (string)objDataReader["Status"];
-                            obj.password = (string)objDataReader[hashkey];
+                            obj.password = (string)objDataReader["password"];
 
                             obj.User_ID = objDataReader["User_ID"] is DBNull ? 0 : (int)objDataReader["User_ID"];
 
@@ -116,10 +116,10 @@ namespace FenviTo
                     }
                     if (objAgencyMasterClass != null)
                     {
-                        DataTable tCats = new DataTable();
-                        SqlDataAdapter adpater = new SqlDataAdapter("Select * from SMS_Languages", ConnectionClass.GetRemoteSqlConnection());
-                        adpater.Fill(tCats);
-                        foreach(DataRow row in tCats.Rows)
+                        DataTable languages = new DataTable();
+                        SqlDataAdapter adapter = new SqlDataAdapter("Select * from SMS_Languages", ConnectionClass.GetRemoteSqlConnection());
+                        adapter.Fill(languages);
+                        foreach(DataRow row in languages.Rows)
                         {
                             objAgencyMasterClass.Categories = objAgencyMasterClass.Categories + row["Language"].ToString() + "|";
                         }
@@ -188,17 +188,17 @@ namespace FenviTo
                         obj.OtherDetails = objDataReader["OtherDetails"] is DBNull ? "" : Convert.ToString(objDataReader["OtherDetails"]);
                         obj.Reference = objDataReader["Reference"] is DBNull ? "" : Convert.ToString(objDataReader["Reference"]);
                         obj.Status = (string)objDataReader["Status"];
-                        obj.password = (string)objDataReader[hashkey];
+                        obj.password = (string)objDataReader["password"];
 
                         objAgencyMasterClass = obj;
                     }
                 }
                 if (objAgencyMasterClass != null)
                 {
-                    DataTable tCats = new DataTable();
-                    SqlDataAdapter adpater = new SqlDataAdapter("Select * from SMS_Languages", ConnectionClass.GetRemoteSqlConnection());
-                    adpater.Fill(tCats);
-                    foreach (DataRow row in tCats.Rows)
+                    DataTable languages = new DataTable();
+                    SqlDataAdapter adapter = new SqlDataAdapter("Select * from SMS_Languages", ConnectionClass.GetRemoteSqlConnection());
+                    adapter.Fill(languages);
+                    foreach (DataRow row in languages.Rows)
                     {
                         objAgencyMasterClass.Categories = objAgencyMasterClass.Categories + row["Language"].ToString() + "|";
                     }
@@ -259,7 +259,7 @@ namespace FenviTo
                         obj.OtherDetails = objDataReader["OtherDetails"] is DBNull ? "" : Convert.ToString(objDataReader["OtherDetails"]);
                         obj.Reference = objDataReader["Reference"] is DBNull ? "" : Convert.ToString(objDataReader["Reference"]);
                         obj.Status = (string)objDataReader["Status"];
-                        obj.password = (string)objDataReader[hashkey];
+                        obj.password = (string)objDataReader["password"];
 
                         obj.User_ID = objDataReader["User_ID"] is DBNull ? 0 : (int)objDataReader["User_ID"];
 
@@ -268,10 +268,10 @@ namespace FenviTo
                 }
                 if (objAgencyMasterClass != null)
                 {
-                    DataTable tCats = new DataTable();
-                    SqlDataAdapter adpater = new SqlDataAdapter("Select * from SMS_Languages", ConnectionClass.GetRemoteSqlConnection());
-                    adpater.Fill(tCats);
-                    foreach (DataRow row in tCats.Rows)
+                    DataTable languages = new DataTable();
+                    SqlDataAdapter adapter = new SqlDataAdapter("Select * from SMS_Languages", ConnectionClass.GetRemoteSqlConnection());
+                    adapter.Fill(languages);
+                    foreach (DataRow row in languages.Rows)
                     {
                         objAgencyMasterClass.Categories = objAgencyMasterClass.Categories + row["Language"].ToString() + "|";
                     }
@@ -301,8 +301,8 @@ namespace FenviTo
                 cmd.Parameters.AddWithValue("@newPassword", newPassword);
                 cmd.Parameters.Add("@Rt", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
-                int count = cmd.ExecuteNonQuery();
-                count = Convert.ToInt32(cmd.Parameters["@Rt"].Value);
+                cmd.ExecuteNonQuery();
+                int count = Convert.ToInt32(cmd.Parameters["@Rt"].Value);
                 return count;
 
             }
@@ -327,8 +327,8 @@ namespace FenviTo
                 cmd.Parameters.AddWithValue("@oldpassword", oldpassword);
                 cmd.Parameters.Add("@Rt", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
-                int count = cmd.ExecuteNonQuery();
-                count = Convert.ToInt32(cmd.Parameters["@Rt"].Value);
+                cmd.ExecuteNonQuery();
+                int count = Convert.ToInt32(cmd.Parameters["@Rt"].Value);
                 return count;
 
             }
@@ -477,7 +477,7 @@ namespace FenviTo
                 {
                     result = (int)cmd.Parameters["@Emp_ID"].Value;
 
-                    short ret = AgencyContactLabels(InsertRecord.Agency_ID, result);
+                    AgencyContactLabels(InsertRecord.Agency_ID, result);
                 }
                 return result;
             }

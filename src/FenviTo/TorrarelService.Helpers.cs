@@ -10,8 +10,6 @@ namespace FenviTo
 {
     public partial class TorrarelService
     {
-        private const string hashkey = "password";
-
         private static ILog log;
 
         private static ILog getLog()
@@ -107,7 +105,7 @@ namespace FenviTo
             }
         }
 
-        private bool IsVilidOTP(string mobile, string otp)
+        private bool IsValidOTP(string mobile, string otp)
         {
             using (SqlConnection conn = ConnectionClass.GetRemoteSqlConnection())
             {
@@ -119,7 +117,7 @@ namespace FenviTo
             }
         }
 
-        private bool IsVilidPassword(string mobile, string password)
+        private bool IsValidPassword(string mobile, string password)
         {
             using (SqlConnection conn = ConnectionClass.GetRemoteSqlConnection())
             {
