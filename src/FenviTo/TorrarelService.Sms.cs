@@ -21,8 +21,8 @@ namespace FenviTo
         public string  SendSMSNew( string type, string message, string senderID, DateTime scdt, DateTime sctime, string file, int Emp_ID, string MobileCol,string lang)
         {
             getLog().Debug("cbSMS: file" + file + "type" + type);
-            DateTime strt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
-            strt = strt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
+            DateTime schdTime = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
+            schdTime = schdTime.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
             if (MobileCol == null) MobileCol = "";
 
             bool isTemplateSave = false;
@@ -36,18 +36,18 @@ namespace FenviTo
 
             List<String> TargetContacts = new List<string>();
 
-            string classTest = "";
-            string ps_no_validate="";
+            string contactCategory = "";
+            string newContacts="";
             if (lang.Contains("|"))
             {
-                ps_no_validate = lang.Split('|')[2];
-                classTest = lang.Split('|')[1];
+                newContacts = lang.Split('|')[2];
+                contactCategory = lang.Split('|')[1];
                 lang = lang.Split('|')[0];
             }
             
 
 
-            int id = GetSMSCampaign_Insert(1, senderID, Emp_ID, DateTime.Now, strt, "NS", lang, 0,"","");
+            int id = GetSMSCampaign_Insert(1, senderID, Emp_ID, DateTime.Now, schdTime, "NS", lang, 0,"","");
 
             if (id > 0)
             {
@@ -89,36 +89,36 @@ namespace FenviTo
                             msg = msg.Replace("<<Label11>>", (drr["Label11"] is DBNull ? "" : drr["Label11"].ToString()));
                             msg = msg.Replace("<<Label12>>", (drr["Label12"] is DBNull ? "" : drr["Label12"].ToString()));
                             getLog().Debug("InsertSMSRec:  myRo[mobileCol].ToString()" + drr[mobilecolmn].ToString() + "ContactMessage" + msg);
-                            short ssss = InsertSMSRec(id, drr[mobilecolmn].ToString(), msg);
-                            if (ssss == 1) sentsms++;
+                            short ret = InsertSMSRec(id, drr[mobilecolmn].ToString(), msg);
+                            if (ret == 1) sentsms++;
                         }
                     }
                 }
                 else if (type == "excel")
                 {
                     bool isFilter = false;
-                    string c_arr = "";
+                    string selectedMobileNos = "";
                     if (file.StartsWith("Mobiles~"))
                     {
                         isFilter = true;
                         string[] fsplit = file.Split('~');
                         file = fsplit[1];
-                        c_arr = fsplit[2];
-                        TargetContacts = c_arr.Split(',').ToList();
+                        selectedMobileNos = fsplit[2];
+                        TargetContacts = selectedMobileNos.Split(',').ToList();
                     }
                     if (MobileCol == null) MobileCol = "Mobile";
                     if (MobileCol == "") MobileCol = "Mobile";
 
                     file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
 
-                    Spire.Xls.Workbook book1 = new Spire.Xls.Workbook();
+                    Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
                     if (file.EndsWith("xls")) throw new Exception("Excel 97 and 2003 format not supported. Select .xlsx file");
-                    else book1.LoadFromFile(file, Spire.Xls.ExcelVersion.Version2007);
+                    else workbook.LoadFromFile(file, Spire.Xls.ExcelVersion.Version2007);
 
-                    Spire.Xls.Worksheet worksheets = book1.Worksheets[0];
-                    DataTable dt = worksheets.ExportDataTable();
+                    Spire.Xls.Worksheet sheet = workbook.Worksheets[0];
+                    DataTable dt = sheet.ExportDataTable();
 
-                    string oldcolss="";
+                    string colnames="";
                     
                     
 
@@ -128,7 +128,7 @@ namespace FenviTo
                         removed = false;
                         foreach (DataColumn cl in dt.Columns)
                         {
-                            oldcolss += cl.ColumnName + ",";
+                            colnames += cl.ColumnName + ",";
                             string colExpr = "[" + cl.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
                             if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                             {
@@ -162,21 +162,21 @@ namespace FenviTo
 
                             if (mobilnum1.Trim().Length >= 10)
                             {
-                                short ssss = InsertSMSRec(id, mobilnum1, _message1);
-                                if (ssss == 1) sentsms++;
+                                short ret = InsertSMSRec(id, mobilnum1, _message1);
+                                if (ret == 1) sentsms++;
                             }
 
                         }
                     }
 
-                    if (classTest != "")
+                    if (contactCategory != "")
                     {
                         int catId;
-                        bool isinttt = int.TryParse(classTest, out catId);
-                        if (!isinttt)
+                        bool isCategoryId = int.TryParse(contactCategory, out catId);
+                        if (!isCategoryId)
                         {
                             EmpType ce = new EmpType();
-                            ce.Emp_Type = classTest;
+                            ce.Emp_Type = contactCategory;
                             ce.Agency_ID = Emp_ID;
                             ce.OrderNo = 0;
                             ce.Status = "Y";
@@ -236,19 +236,19 @@ namespace FenviTo
                 {
                     foreach (string r in file.Split(','))
                     {
-                        short ssss = InsertSMSRec(id, r.Trim(), message);
-                        if (ssss == 1) sentsms++;
+                        short ret = InsertSMSRec(id, r.Trim(), message);
+                        if (ret == 1) sentsms++;
                     }
 
-                    TargetContacts = ps_no_validate.Split('~').ToList();
-                    if (classTest != "")
+                    TargetContacts = newContacts.Split('~').ToList();
+                    if (contactCategory != "")
                     {
                         int catId;
-                        bool isinttt = int.TryParse(classTest, out catId);
-                        if (!isinttt)
+                        bool isCategoryId = int.TryParse(contactCategory, out catId);
+                        if (!isCategoryId)
                         {
                             EmpType ce = new EmpType();
-                            ce.Emp_Type = classTest;
+                            ce.Emp_Type = contactCategory;
                             ce.Agency_ID = Emp_ID;
                             ce.OrderNo = 0;
                             ce.Status = "Y";
@@ -276,11 +276,11 @@ namespace FenviTo
                             cp.Label12 = "";
 
 
-                            int ssa = 0;
+                            int loopcount = 0;
                             foreach (string r2 in r_a.Split('`'))
                             {
 
-                                if (ssa == 0)
+                                if (loopcount == 0)
                                 {
                                     if (cs.Label1_Type == "Mobile") cp.Label1 = r2;
                                     else if (cs.Label2_Type == "Mobile") cp.Label2 = r2;
@@ -311,7 +311,7 @@ namespace FenviTo
                                     else if (cs.Label12.Contains("Name")) cp.Label12 = r2;
                                 }
 
-                                ssa++;
+                                loopcount++;
                             }
 
                             Contacts_insert(cp);
@@ -342,10 +342,10 @@ namespace FenviTo
         [OperationContract]
         public string SendSMS(string type, string message, string senderID, DateTime scdt, DateTime sctime,string file,int Emp_ID,string MobileCol)
         {
-            DateTime strt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
-            strt = strt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
+            DateTime schdTime = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
+            schdTime = schdTime.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
 
-            int id = GetSMSCampaign_Insert(1, senderID, Emp_ID, DateTime.Now, strt, "NS", "", 0,"","");
+            int id = GetSMSCampaign_Insert(1, senderID, Emp_ID, DateTime.Now, schdTime, "NS", "", 0,"","");
 
             if (id > 0)
             {
@@ -382,8 +382,8 @@ namespace FenviTo
                             msg = msg.Replace("<<Label10>>", (drr["Label10"] is DBNull ? "" : drr["Label10"].ToString()));
                             msg = msg.Replace("<<Label11>>", (drr["Label11"] is DBNull ? "" : drr["Label11"].ToString()));
                             msg = msg.Replace("<<Label12>>", (drr["Label12"] is DBNull ? "" : drr["Label12"].ToString()));
-                            short ssss = InsertSMSRec(id, drr[mobilecolmn].ToString(), msg);
-                            if (ssss == 1) sentsms++;
+                            short ret = InsertSMSRec(id, drr[mobilecolmn].ToString(), msg);
+                            if (ret == 1) sentsms++;
                         }
                     }
                 }
@@ -391,12 +391,12 @@ namespace FenviTo
                 {
                     file = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(file);
 
-                    Spire.Xls.Workbook book1 = new Spire.Xls.Workbook();
-                    if (file.EndsWith("xls")) book1.LoadFromFile(file, Spire.Xls.ExcelVersion.Version97to2003);
-                    else book1.LoadFromFile(file, Spire.Xls.ExcelVersion.Version2007);
+                    Spire.Xls.Workbook workbook = new Spire.Xls.Workbook();
+                    if (file.EndsWith("xls")) workbook.LoadFromFile(file, Spire.Xls.ExcelVersion.Version97to2003);
+                    else workbook.LoadFromFile(file, Spire.Xls.ExcelVersion.Version2007);
 
-                    Spire.Xls.Worksheet worksheets = book1.Worksheets[0];
-                    DataTable dt = worksheets.ExportDataTable();
+                    Spire.Xls.Worksheet sheet = workbook.Worksheets[0];
+                    DataTable dt = sheet.ExportDataTable();
 
                     bool removed = true;
                     while (removed)
@@ -427,8 +427,8 @@ namespace FenviTo
 
                         if (mobilnum.Trim().Length >= 10)
                         {
-                            short ssss = InsertSMSRec(id, mobilnum, _message);
-                            if (ssss == 1) sentsms++;
+                            short ret = InsertSMSRec(id, mobilnum, _message);
+                            if (ret == 1) sentsms++;
                         }
                     }
                 }
@@ -436,8 +436,8 @@ namespace FenviTo
                 {
                     foreach (string r in file.Split(','))
                     {
-                        short ssss = InsertSMSRec(id, r, message);
-                        if (ssss == 1) sentsms++;
+                        short ret = InsertSMSRec(id, r, message);
+                        if (ret == 1) sentsms++;
                     }
                 }
 
@@ -467,7 +467,7 @@ namespace FenviTo
                     cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
-                    int n = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
 
                     object neg = cmd.Parameters["@IsNegative"].Value;
                     if (neg is DBNull)
@@ -514,7 +514,7 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Campaign_Status", Campaign_Status);
                     cmd.Parameters.Add("@Return", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
-                    int n = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     int al = (int)cmd.Parameters["@Return"].Value;
                     if (al > 0)
                     { al = (int)cmd.Parameters["@CampaignID"].Value; }

@@ -33,8 +33,8 @@ namespace FenviTo
             schdTime = schdTime.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
             if (MobileCol == null) MobileCol = "";
             List<string> mobiles = new List<string>();
-            string contactType = "",
-                   categories = "";
+            string contactCategory = "",
+                   newContacts = "";
             int MobileCount = 0;
 
             if (type == "cbds")
@@ -72,15 +72,15 @@ namespace FenviTo
             else if (type == "excel")
             {
 
-                bool ExcelIsAgency = false;
-                string SelectedMobileNos = "";
+                bool isFilter = false;
+                string selectedMobileNos = "";
                 if (file.StartsWith("Mobiles~"))
                 {
-                    ExcelIsAgency = true;
+                    isFilter = true;
                     string[] files = file.Split('~');
                     file = files[1];
-                    SelectedMobileNos = files[2];
-                    mobiles = SelectedMobileNos.Split(',').ToList();
+                    selectedMobileNos = files[2];
+                    mobiles = selectedMobileNos.Split(',').ToList();
                 }
                 if (MobileCol == null) MobileCol = "Mobile";
                 if (MobileCol == "") MobileCol = "Mobile";
@@ -112,7 +112,7 @@ namespace FenviTo
                 foreach (DataRow myRo in dt.Rows)
                 {
                     bool isSel = true;
-                    if (ExcelIsAgency)
+                    if (isFilter)
                     {
                         if (mobiles.Contains(myRo[MobileCol].ToString())) isSel = true;
                         else isSel = false;
@@ -137,13 +137,13 @@ namespace FenviTo
 
                     }
                 }
-                if (contactType != "")
+                if (contactCategory != "")
                 {
                     int CategoryID;
-                    bool res = Int32.TryParse(contactType, out CategoryID);
-                    if (!res)
+                    bool isCategoryId = Int32.TryParse(contactCategory, out CategoryID);
+                    if (!isCategoryId)
                     {
-                        CategoryID = CC_Insert_DS(new EmpType() { Emp_Type = contactType, Agency_ID = Emp_ID, OrderNo = 00, Status = "Y" });
+                        CategoryID = CC_Insert_DS(new EmpType() { Emp_Type = contactCategory, Agency_ID = Emp_ID, OrderNo = 0, Status = "Y" });
                     }
 
                     Contact_Labels_Properties cls = getContact_Labels(Emp_ID);
@@ -152,7 +152,7 @@ namespace FenviTo
                     foreach (DataRow myRo in dt.Rows)
                     {
                         bool isSel = true;
-                        if (ExcelIsAgency)
+                        if (isFilter)
                         {
                             if (mobiles.Contains(myRo[MobileCol].ToString())) isSel = true;
                             else isSel = false;
@@ -195,17 +195,17 @@ namespace FenviTo
                     MobileCount += 1;
 
                 }
-                mobiles = categories.Split('~').ToList();
-                if (contactType != "")
+                mobiles = newContacts.Split('~').ToList();
+                if (contactCategory != "")
                 {
                     int CategoryID;
-                    bool res = Int32.TryParse(contactType, out CategoryID);
-                    if (!res)
+                    bool isCategoryId = Int32.TryParse(contactCategory, out CategoryID);
+                    if (!isCategoryId)
                     {
                         EmpType et = new EmpType();
-                        et.Emp_Type = contactType;
+                        et.Emp_Type = contactCategory;
                         et.Agency_ID = Emp_ID;
-                        et.OrderNo = 00;
+                        et.OrderNo = 0;
 
                         et.Status = "Y";
                         CategoryID = CC_Insert_DS(et);
@@ -549,7 +549,7 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Agency_ID", Agency_ID);
                     cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    int retVal = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     Object io = cmd.Parameters["@IsNegative"].Value;
                     if (io is DBNull) IsNegative = "N";
                     else if (io == null) IsNegative = "N";
@@ -585,7 +585,7 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Agency_ID", Agency_ID);
                     cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    int retVal = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     Object io = cmd.Parameters["@ReturnValue"].Value;
 
                     cmd = new SqlCommand("Get_Voice_Balance", conn);
@@ -594,7 +594,7 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Agency_ID", Agency_ID);
                     cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    retVal = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     Object v = cmd.Parameters["@ReturnValue"].Value;
 
                     cmd = new SqlCommand("Get_WhatsApp_Balance", conn);
@@ -603,7 +603,7 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Agency_ID", Agency_ID);
                     cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    retVal = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     Object w = cmd.Parameters["@ReturnValue"].Value;
 
                     cmd = new SqlCommand("Get_Email_Balance", conn);
@@ -612,7 +612,7 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Agency_ID", Agency_ID);
                     cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    retVal = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     Object em = cmd.Parameters["@ReturnValue"].Value;
 
                     WhatsAppBal = Convert.ToInt32(w);
@@ -710,10 +710,9 @@ namespace FenviTo
                     cmd.Parameters.AddWithValue("@Mobile", MobileNo);
                     cmd.Parameters.AddWithValue("@OTP", rnd);
                     cmd.Parameters.Add("@Return", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    int Return = 0;
-                    Return = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
 
-                    Return = (int)cmd.Parameters["@Return"].Value;
+                    int Return = (int)cmd.Parameters["@Return"].Value;
                     if (Return > 0) return 1;
                     return 0;
                 }

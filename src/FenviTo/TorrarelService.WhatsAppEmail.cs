@@ -23,15 +23,15 @@ namespace FenviTo
             getLog().Debug("WhatsApp_Insert_11: entered");
             DateTime dt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
             dt = dt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
-            int SMS_Campaign_ID;
+            int CampaignID;
             short flag;
             if (MobileCol == null)
                 MobileCol = "";
-            bool for_project = false;
+            bool isFilter = false;
             List<string> selectedMobiles = new List<string>();
-            string project_name = "";
-            SMS_Campaign_ID = GetWhatsAppCampaign_Insert(1, Emp_ID, DateTime.Now, dt, "NS");
-            if (SMS_Campaign_ID <= 0)
+            string selectedMobileNos = "";
+            CampaignID = GetWhatsAppCampaign_Insert(1, Emp_ID, DateTime.Now, dt, "NS");
+            if (CampaignID <= 0)
             {
                 return "Campaign ID not generated";
             }
@@ -83,7 +83,7 @@ namespace FenviTo
                             message_modified = message_modified.Replace("<<Label12>>", (row["Label12"] is DBNull ? "" : row["Label12"].ToString()));
                         }
                         getLog().Debug("WhatsApp_Insert_2: " + row[mobileColumnName].ToString() + "path" + pathh + "ContactMessage" + message_modified);
-                        flag = InsertWhatsAppRec(SMS_Campaign_ID, row[mobileColumnName].ToString(), pathh, message_modified);
+                        flag = InsertWhatsAppRec(CampaignID, row[mobileColumnName].ToString(), pathh, message_modified);
                         if (flag == 1)
                             count++;
                     }
@@ -93,11 +93,11 @@ namespace FenviTo
             {
                 if (file.StartsWith("Mobiles~"))
                 {
-                    for_project = true;
+                    isFilter = true;
                     string[] arr = file.Split('~');
                     file = arr[1];
-                    project_name = arr[2];
-                    selectedMobiles = project_name.Split(',').ToList();
+                    selectedMobileNos = arr[2];
+                    selectedMobiles = selectedMobileNos.Split(',').ToList();
                 }
                 if (MobileCol == null)
                     MobileCol = "Mobile";
@@ -112,28 +112,29 @@ namespace FenviTo
                 Spire.Xls.Worksheet sheet = book.Worksheets[0];
 
                 DataTable dt_excel = sheet.ExportDataTable();
-                string mobileNumberColumns = "";
+                string colnames = "";
 
-                while (true)
+                bool removed = true;
+                while (removed)
                 {
+                    removed = false;
                     foreach (DataColumn dc in dt_excel.Columns)
                     {
-                        mobileNumberColumns = mobileNumberColumns + dc.ColumnName + ",";
+                        colnames = colnames + dc.ColumnName + ",";
 
                         string colExpr = "[" + dc.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
                         if (dt_excel.Select(colExpr + " is null").Length + dt_excel.Select(colExpr + " =''").Length == dt_excel.Rows.Count)
                         {
                             dt_excel.Columns.Remove(dc);
-                            goto labl;
+                            removed = true;
+                            break;
                         }
                     }
-                    break;
-                labl: ;
                 }
                 foreach (DataRow dr in dt_excel.Rows)
                 {
                     bool check = true;
-                    if (for_project)
+                    if (isFilter)
                     {
                         if (selectedMobiles.Contains(dr[MobileCol].ToString()))
                             check = true;
@@ -144,15 +145,15 @@ namespace FenviTo
                         if (check)
                         {
                             string message_richtext = message;
-                            string msg = "";
+                            string mobileNo = "";
                             foreach (DataColumn dc in dt_excel.Columns)
                             {
                                 message_richtext = message_richtext.Replace("<<" + dc.ColumnName.ToString() + ">>", dr[dc.ColumnName].ToString());
-                                msg = dr[MobileCol].ToString();
+                                mobileNo = dr[MobileCol].ToString();
                             }
-                            if (msg.Trim().Length < 10)
+                            if (mobileNo.Trim().Length < 10)
                                 continue;
-                            flag = InsertWhatsAppRec(SMS_Campaign_ID, msg, pathh, message_richtext);
+                            flag = InsertWhatsAppRec(CampaignID, mobileNo, pathh, message_richtext);
                             if (flag == 1)
                                 count++;
                         }
@@ -166,7 +167,7 @@ namespace FenviTo
 
                 foreach (string mob in file.Split(','))
                 {
-                    flag = InsertWhatsAppRec(SMS_Campaign_ID, mob.Trim(), pathh, message);
+                    flag = InsertWhatsAppRec(CampaignID, mob.Trim(), pathh, message);
                     if (flag == 1)
                         count++;
                 }
@@ -191,7 +192,7 @@ namespace FenviTo
 
                     Cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     Cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    int i = Cmd.ExecuteNonQuery();
+                    Cmd.ExecuteNonQuery();
                     object ot = Cmd.Parameters["@IsNegative"].Value;
                     if (ot is DBNull)
                         IsNegative = "N";
@@ -222,12 +223,12 @@ namespace FenviTo
         {
             DateTime dt = Convert.ToDateTime(scdt.ToString("yyyy-MM-dd"));
             dt = dt.AddHours(sctime.Hour).AddMinutes(sctime.Minute);
-            int SMS_Campaign_ID;
+            int CampaignID;
            
             List<string> selectedMobiles = new List<string>();
 
-            SMS_Campaign_ID = GetEmailCampaign_Insert(1, TemplateID, Emp_ID, DateTime.Now, dt, "NS", message, From_Email, From_Name, Subject);
-            if (SMS_Campaign_ID <= 0)
+            CampaignID = GetEmailCampaign_Insert(1, TemplateID, Emp_ID, DateTime.Now, dt, "NS", message, From_Email, From_Name, Subject);
+            if (CampaignID <= 0)
             {
                 return "Campaign ID not generated";
             }
@@ -265,7 +266,7 @@ namespace FenviTo
                         if (row[emailColumnName].ToString() != "" & row[emailColumnName].ToString() != null)
                         {
                             if (row[emailColumnName].ToString().Length > 0)
-                                flag = InsertEmailRec(SMS_Campaign_ID, row[emailColumnName].ToString());
+                                flag = InsertEmailRec(CampaignID, row[emailColumnName].ToString());
                         }
                         if (flag == 1)
                             count++;
@@ -292,7 +293,7 @@ namespace FenviTo
                     if (email.ToString() != "" & email.ToString() != null)
                     {
                         if (email.Length > 0)
-                            flag = InsertEmailRec(SMS_Campaign_ID, email);
+                            flag = InsertEmailRec(CampaignID, email);
                     }
                     if (flag == 1)
                         count++;
@@ -305,7 +306,7 @@ namespace FenviTo
                 {
                     short flag = 0;
                     if (email.ToString() != "" & email.ToString() != null)
-                        flag = InsertEmailRec(SMS_Campaign_ID, email.Trim());
+                        flag = InsertEmailRec(CampaignID, email.Trim());
                     if (flag == 1)
                         count++;
                 }
@@ -395,7 +396,7 @@ namespace FenviTo
 
                     Cmd.Parameters.Add("@IsNegative", SqlDbType.NChar, 1).Direction = ParameterDirection.Output;
                     Cmd.Parameters.Add("@ReturnValue", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-                    int i = Cmd.ExecuteNonQuery();
+                    Cmd.ExecuteNonQuery();
                     object ot = Cmd.Parameters["@IsNegative"].Value;
                     if (ot is DBNull)
                         IsNegative = "N";
