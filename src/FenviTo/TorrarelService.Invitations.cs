@@ -337,21 +337,21 @@ namespace FenviTo
                         {
                             DateTime dt = getScheduleDate(inv.tdate1, inv.ampm, inv.hh1, inv.mm1);
                             
-                            InvitaitonEmailCampaign_Insert(1, inv.emailFile, inv.Emp_ID, tdate, dt,
+                            InvitationEmailCampaign_Insert(1, inv.emailFile, inv.Emp_ID, tdate, dt,
                                 "NA", inv.emailMessage, inv.senderEmail, inv.senderName, inv.emailSubject, emailaddress,1,PayID);
                         }
 
                         if (inv.email_two)
                         {
                             DateTime dt = getScheduleDate(inv.tdate2, inv.ampm2, inv.hh2, inv.mm2);
-                            InvitaitonEmailCampaign_Insert(1, inv.emailFile, inv.Emp_ID, tdate, dt,
+                            InvitationEmailCampaign_Insert(1, inv.emailFile, inv.Emp_ID, tdate, dt,
                                 "NA", inv.emailMessage, inv.senderEmail, inv.senderName, inv.emailSubject, emailaddress,1,PayID);
                         }
 
                         if (inv.email_three)
                         {
                             DateTime dt = getScheduleDate(inv.tdate3, inv.ampm3, inv.hh3, inv.mm3);
-                            InvitaitonEmailCampaign_Insert(1, inv.emailFile, inv.Emp_ID, tdate, dt,
+                            InvitationEmailCampaign_Insert(1, inv.emailFile, inv.Emp_ID, tdate, dt,
                                 "NA", inv.emailMessage, inv.senderEmail, inv.senderName, inv.emailSubject, emailaddress,1,PayID);
                         }
 

@@ -1,7 +1,6 @@
 using log4net;
 using NAudio.Wave;
 using Spire.Xls;
-using Spire.Xls.Core.Spreadsheet;
 using FenviTo.Database;
 using System;
 using System.Collections;
@@ -31,14 +30,14 @@ namespace FenviTo
         {
             ExcelFile = HttpRuntime.AppDomainAppPath + "excelUploads" + "/" + Path.GetFileName(ExcelFile);
             FileStream acFile = null;
-            BinaryWriter byreader = null;
-            acFile = (FileStream)File.Open(ExcelFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-            byreader = new BinaryWriter(acFile);
-            byreader.Write(bt);
+            BinaryWriter writer = null;
+            acFile = File.Open(ExcelFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+            writer = new BinaryWriter(acFile);
+            writer.Write(bt);
             if (acFile != null)
                 acFile.Close();
-            if (byreader != null)
-                byreader.Close();
+            if (writer != null)
+                writer.Close();
 
             Workbook wb = new Workbook();
 
@@ -49,7 +48,7 @@ namespace FenviTo
 
             Worksheet sheet = wb.Worksheets[0];
 
-            DataTable dt = ((XlsWorksheet)sheet).ExportDataTable();
+            DataTable dt = sheet.ExportDataTable();
 
             Contact_Labels_Properties labelProp = getContact_Labels(Emp_ID);
 
@@ -659,14 +658,14 @@ namespace FenviTo
             getLog().Info("profile" + shortRec);
             ProfileFile = HttpRuntime.AppDomainAppPath + "ProfileUploads" + "/" + Path.GetFileName(ProfileFile);
             FileStream acFile = null;
-            BinaryWriter byreader = null;
-            acFile = (FileStream)File.Open(ProfileFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-            byreader = new BinaryWriter(acFile);
-            byreader.Write(bt);
+            BinaryWriter writer = null;
+            acFile = File.Open(ProfileFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+            writer = new BinaryWriter(acFile);
+            writer.Write(bt);
             if (acFile != null)
                 acFile.Close();
-            if (byreader != null)
-                byreader.Close();
+            if (writer != null)
+                writer.Close();
 
             if (ProfileFile.Length > 0)
             {
@@ -690,14 +689,14 @@ namespace FenviTo
         {
             InvitationFile = HttpRuntime.AppDomainAppPath + "InvitationUploads" + "/" + Path.GetFileName(InvitationFile);
             FileStream acFile = null;
-            BinaryWriter byreader = null;
-            acFile = (FileStream)File.Open(InvitationFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-            byreader = new BinaryWriter(acFile);
-            byreader.Write(bt);
+            BinaryWriter writer = null;
+            acFile = File.Open(InvitationFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+            writer = new BinaryWriter(acFile);
+            writer.Write(bt);
             if (acFile != null)
                 acFile.Close();
-            if (byreader != null)
-                byreader.Close();
+            if (writer != null)
+                writer.Close();
 
             return InvitationFile;
         }
@@ -708,21 +707,21 @@ namespace FenviTo
         {
             whatsAppFile = HttpRuntime.AppDomainAppPath + "voiceUploads" + "/" + Path.GetFileName(whatsAppFile);
             FileStream acFile = null;
-            BinaryWriter byreader = null;
-            acFile = (FileStream)File.Open(whatsAppFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-            byreader = new BinaryWriter(acFile);
-            byreader.Write(bt);
+            BinaryWriter writer = null;
+            acFile = File.Open(whatsAppFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+            writer = new BinaryWriter(acFile);
+            writer.Write(bt);
             if (acFile != null)
                 acFile.Close();
-            if (byreader != null)
-                byreader.Close();
+            if (writer != null)
+                writer.Close();
 
             AudioFileReader afReader = new AudioFileReader(whatsAppFile);
             string totalSeconds= afReader.TotalTime.TotalSeconds.ToString();
             afReader.Dispose();
 
-            string[] dummysecs = totalSeconds.Split(new char[] { '.' });
-            totalSeconds = dummysecs[0].ToString();
+            string[] secondsParts = totalSeconds.Split(new char[] { '.' });
+            totalSeconds = secondsParts[0];
 
             int  duration = Convert.ToInt32(totalSeconds);
 
@@ -735,20 +734,20 @@ namespace FenviTo
         {
             EmailFile = HttpRuntime.AppDomainAppPath + "emailUploads" + "/" + Path.GetFileName(EmailFile);
             FileStream acFile = null;
-            BinaryWriter byreader = null;
-            acFile = (FileStream)File.Open(EmailFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-            byreader = new BinaryWriter(acFile);
-            byreader.Write(bt);
+            BinaryWriter writer = null;
+            acFile = File.Open(EmailFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+            writer = new BinaryWriter(acFile);
+            writer.Write(bt);
             if (acFile != null)
                 acFile.Close();
-            if (byreader != null)
-                byreader.Close();
+            if (writer != null)
+                writer.Close();
 
             return EmailFile;
         }
 
 
-        private int InvitaitonEmailCampaign_Insert(int sp, string emailFile, int Emp_ID, DateTime TdateTime, DateTime ScheduleDateTime,
+        private int InvitationEmailCampaign_Insert(int sp, string emailFile, int Emp_ID, DateTime TdateTime, DateTime ScheduleDateTime,
                                              string Campaign_Status, string message, string From_Email, string From_Name, string Subject,
                                              string emailIDS, short noc, int PayID)
         {
@@ -804,11 +803,11 @@ namespace FenviTo
             {
                 string[] catBookIds = contactBookIds.Split(new char[] { ',' });
 
-                foreach (string dummy1 in catBookIds)
+                foreach (string catBookId in catBookIds)
                 {
-                    DataRow[] drowss = cdata.Select("Category_ID=" + Convert.ToInt32(dummy1) ?? "", "");
+                    DataRow[] rows = cdata.Select("Category_ID=" + Convert.ToInt32(catBookId) ?? "", "");
 
-                    foreach (DataRow dr in drowss)
+                    foreach (DataRow dr in rows)
                     {
                         mobilenos = mobilenos + dr[mobileColumn].ToString() + ",";
                     }
@@ -816,9 +815,9 @@ namespace FenviTo
             }
 
 
-            foreach (Mobiles dummy1 in mEntries)
+            foreach (Mobiles mEntry in mEntries)
             {
-                mobilenos += dummy1.section_title.ToString() + ",";
+                mobilenos += mEntry.section_title.ToString() + ",";
             }
 
             if (mobilenos.Length > 0)
@@ -837,20 +836,20 @@ namespace FenviTo
             {
                 string[] catBookIds = contactBookIds.Split(new char[] { ',' });
 
-                foreach (string dummy1 in catBookIds)
+                foreach (string catBookId in catBookIds)
                 {
-                    DataRow[] drowss = cdata.Select("Category_ID=" + Convert.ToInt32(dummy1) ?? "", "");
+                    DataRow[] rows = cdata.Select("Category_ID=" + Convert.ToInt32(catBookId) ?? "", "");
 
-                    foreach (DataRow dr in drowss)
+                    foreach (DataRow dr in rows)
                     {
                         emails = emails + dr["Label2"].ToString() + ",";
                     }
                 }
             }
 
-            foreach (Emails dummy1 in emailEntries)
+            foreach (Emails emailEntry in emailEntries)
             {
-                emails += dummy1.section_title.ToString() + ",";
+                emails += emailEntry.section_title.ToString() + ",";
             }
 
             if (emails.Length > 0)

@@ -6,7 +6,6 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using ExcelDataReader;
-using Spire.Xls.Core.Spreadsheet;
 
 namespace Spire.Xls
 {
@@ -45,19 +44,11 @@ namespace Spire.Xls
         }
     }
 
-    public class Worksheet : XlsWorksheet
-    {
-        internal Worksheet(List<string[]> rows) : base(rows) { }
-    }
-}
-
-namespace Spire.Xls.Core.Spreadsheet
-{
-    public class XlsWorksheet
+    public class Worksheet
     {
         private readonly List<string[]> rows;
 
-        internal XlsWorksheet(List<string[]> rows)
+        internal Worksheet(List<string[]> rows)
         {
             this.rows = rows;
         }
