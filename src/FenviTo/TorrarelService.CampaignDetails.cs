@@ -64,7 +64,7 @@ namespace FenviTo
                         else if (row["DeliveryStatus"].ToString() == "I") { row["DeliveryStatus"] = "Invalid"; }
                         else if (row["DeliveryStatus"].ToString() == "R") { row["DeliveryStatus"] = "Reserved"; }
                     }
-                    var StudentList = from row in dt.AsEnumerable()
+                    var tableQuery = from row in dt.AsEnumerable()
                                       select new SMS_Campaign_Properties
                                       {
                                           Emp_ID = 0,
@@ -77,7 +77,7 @@ namespace FenviTo
                     l_connection.Close();
 
 
-                    List<SMS_Campaign_Properties> outBoxList = StudentList.ToList();
+                    List<SMS_Campaign_Properties> outBoxList = tableQuery.ToList();
                     int slNo = 1;
                     foreach (SMS_Campaign_Properties row in outBoxList)
                     {
@@ -130,7 +130,7 @@ namespace FenviTo
                         else if (row["DeliveryStatus"].ToString() == "I") { row["DeliveryStatus"] = "Invalid"; }
                         else if (row["DeliveryStatus"].ToString() == "R") { row["DeliveryStatus"] = "Reserved"; }
                     }
-                    var StudentList = from row in dt.AsEnumerable()
+                    var tableQuery = from row in dt.AsEnumerable()
                                       select new SMS_Campaign_Properties
                                       {
                                           Emp_ID = 0,
@@ -141,7 +141,7 @@ namespace FenviTo
 
                     l_connection.Close();
 
-                    List<SMS_Campaign_Properties> outBoxList = StudentList.ToList();
+                    List<SMS_Campaign_Properties> outBoxList = tableQuery.ToList();
                     int slNo = 1;
                     foreach (SMS_Campaign_Properties row in outBoxList)
                     {
@@ -193,7 +193,7 @@ namespace FenviTo
                         else if (row["DeliveryStatus"].ToString() == "I") { row["DeliveryStatus"] = "Invalid"; }
                         else if (row["DeliveryStatus"].ToString() == "R") { row["DeliveryStatus"] = "Reserved"; }
                     }
-                    var StudentList = from row in dt.AsEnumerable()
+                    var tableQuery = from row in dt.AsEnumerable()
                                       select new SMS_Campaign_Properties
                                       {
                                           Emp_ID = 0,
@@ -204,7 +204,7 @@ namespace FenviTo
 
                     l_connection.Close();
 
-                    List<SMS_Campaign_Properties> outBoxList = StudentList.ToList();
+                    List<SMS_Campaign_Properties> outBoxList = tableQuery.ToList();
                     int slNo = 1;
                     foreach (SMS_Campaign_Properties row in outBoxList)
                     {
@@ -245,7 +245,7 @@ namespace FenviTo
                        da.Fill(dt);
                    }
 
-                   var StudentList = from row in dt.AsEnumerable()
+                   var tableQuery = from row in dt.AsEnumerable()
                                      select new SMS_Campaign_Properties
                                      {
                                          Message = row.Field<string>("Message"),
@@ -254,7 +254,7 @@ namespace FenviTo
 
                    l_connection.Close();
 
-                   List<SMS_Campaign_Properties> outBoxList = StudentList.ToList();
+                   List<SMS_Campaign_Properties> outBoxList = tableQuery.ToList();
                    return outBoxList;
                }
            }
@@ -284,7 +284,7 @@ namespace FenviTo
                        da.Fill(dt);
                    }
 
-                   var StudentList = from row in dt.AsEnumerable()
+                   var tableQuery = from row in dt.AsEnumerable()
                                      select new SMS_Campaign_Properties
                                      {
                                          Message = row.Field<string>("VoiceFile"),
@@ -293,7 +293,7 @@ namespace FenviTo
 
                    l_connection.Close();
 
-                   List<SMS_Campaign_Properties> outBoxList = StudentList.ToList();
+                   List<SMS_Campaign_Properties> outBoxList = tableQuery.ToList();
                    return outBoxList;
                }
            }
@@ -323,7 +323,7 @@ namespace FenviTo
                        da.Fill(dt);
                    }
 
-                   var StudentList = from row in dt.AsEnumerable()
+                   var tableQuery = from row in dt.AsEnumerable()
                                      select new SMS_Campaign_Properties
                                      {
                                          MobileNo = row.Field<string>("TemplateID"),
@@ -335,7 +335,7 @@ namespace FenviTo
                    l_connection.Close();
 
 
-                   List<SMS_Campaign_Properties> outBoxList = StudentList.ToList();
+                   List<SMS_Campaign_Properties> outBoxList = tableQuery.ToList();
                    return outBoxList;
                }
            }

@@ -170,7 +170,7 @@ namespace FenviTo
                 SqlCommand command1;
                 SqlDataReader reader1;
 
-                Contact_Labels_Properties R_O_L = null;
+                Contact_Labels_Properties labels = null;
 
                 command1 = new SqlCommand("select * from Contact_Labels where Emp_ID=" + Emp_ID + "");
                 conn.Open();
@@ -208,12 +208,12 @@ namespace FenviTo
                             Label12 = reader1["Label12"] is DBNull ? "" : Convert.ToString(reader1["Label12"]),
                             Label12_Type = reader1["Label12_Type"] is DBNull ? "" : Convert.ToString(reader1["Label12_Type"])
                         };
-                        R_O_L = list;
+                        labels = list;
                     }
                 }
                 conn.Close();
 
-                return R_O_L;
+                return labels;
 
             }
         }
@@ -447,12 +447,12 @@ namespace FenviTo
             }
         }
 
-        private int mobnumbercunt(int CatID, DataTable DataDt)
+        private int mobileNumberCount(int CatID, DataTable DataDt)
         {
             if (CatID != 0)
             {
-                var expenseQuery = DataDt.Select("Category_ID=" + CatID + " and Label1<>''", "");
-                int Count = expenseQuery.Count();
+                var rows = DataDt.Select("Category_ID=" + CatID + " and Label1<>''", "");
+                int Count = rows.Count();
 
                 return Count;
             }
@@ -462,12 +462,12 @@ namespace FenviTo
             }
         }
 
-        private int emailnumbercunt(int CatID, DataTable DataDt)
+        private int emailNumberCount(int CatID, DataTable DataDt)
         {
             if (CatID != 0)
             {
-                var expenseQuery = DataDt.Select("Category_ID=" + CatID + " and Label2<>''", "");
-                int Count = expenseQuery.Count();
+                var rows = DataDt.Select("Category_ID=" + CatID + " and Label2<>''", "");
+                int Count = rows.Count();
 
                 return Count;
             }
@@ -513,8 +513,8 @@ namespace FenviTo
                            {
                                Emp_Type_ID = row.Field<int>("Category_ID"),
                                Emp_Type = row.Field<string>("Category"),
-                               MobCnt = mobnumbercunt(row.Field<int>("Category_ID"), DataDt2),
-                               EmailCnt = emailnumbercunt(row.Field<int>("Category_ID"), DataDt2)
+                               MobCnt = mobileNumberCount(row.Field<int>("Category_ID"), DataDt2),
+                               EmailCnt = emailNumberCount(row.Field<int>("Category_ID"), DataDt2)
                            }).ToList();
 
                 conn.Close();
@@ -550,8 +550,8 @@ namespace FenviTo
                            {
                                Emp_Type_ID = row.Field<int>("Category_ID"),
                                Emp_Type = row.Field<string>("Category"),
-                               MobCnt = mobnumbercunt(row.Field<int>("Category_ID"), DataDt2),
-                               EmailCnt = emailnumbercunt(row.Field<int>("Category_ID"), DataDt2)
+                               MobCnt = mobileNumberCount(row.Field<int>("Category_ID"), DataDt2),
+                               EmailCnt = emailNumberCount(row.Field<int>("Category_ID"), DataDt2)
                            }).ToList();
 
                 conn.Close();

@@ -92,7 +92,7 @@ namespace FenviTo
                         cmd.Parameters.Add("@Return", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
                         //execute cmd
-                        iretVal = cmd.ExecuteNonQuery();
+                        cmd.ExecuteNonQuery();
                         iretVal = (int)cmd.Parameters["@Return"].Value;
                         if (iretVal > 0)
                             return 1;
@@ -112,13 +112,11 @@ namespace FenviTo
         #region Send SMS and Email OTPs
         private bool SendMobileOTP()
         {
-            bool sts = false;
-            return sts;
+            return false;
         }
         private bool SendEmailOTP()
         {
-            bool sts = false;
-            return sts;
+            return false;
         }
         #endregion
         #region Receive OTP Request from Registration
@@ -153,7 +151,7 @@ namespace FenviTo
                     cmd.Parameters.Add("@Return", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
                     //execute cmd
-                    Return = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     Return = (int)cmd.Parameters["@Return"].Value;
                     if (Return == 1)
                     {
@@ -182,7 +180,7 @@ namespace FenviTo
             {
                 using (SqlConnection connection = FenviTo.Database.ConnectionClass.GetRemoteSqlConnection())
                 {
-                    DataTable dummytable = new DataTable();
+                    DataTable campaignTable = new DataTable();
                     SqlDataAdapter dataadapter = new SqlDataAdapter();
                     SqlCommand cmd = new SqlCommand(@"select CampaignID,TdateTime,ScheduleDateTime,Campaign_Status, (select count(*) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as Count, (select Sum(No_Credits) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as CreditsUsed from SMS_Campaign_Master s where Emp_ID = @Emp_ID   and TdateTime between @frdt and   @todt order by TdateTime desc", connection);
                     cmd.Parameters.AddWithValue("@Emp_ID", Emp_ID);
@@ -191,8 +189,8 @@ namespace FenviTo
                     connection.Open();
                     cmd.Connection = connection;
                     dataadapter.SelectCommand = cmd;
-                    dataadapter.Fill(dummytable);
-                    foreach (DataRow row in dummytable.Rows)
+                    dataadapter.Fill(campaignTable);
+                    foreach (DataRow row in campaignTable.Rows)
                     {
                         if (row["Campaign_Status"].ToString() == "NS")
                         {
@@ -207,7 +205,7 @@ namespace FenviTo
                             row["Campaign_Status"] = "Completed";
                         }
                     }
-                    var tableQuery = from row in dummytable.AsEnumerable()
+                    var tableQuery = from row in campaignTable.AsEnumerable()
                                      select new SMS_Campaign_Properties
                                      {
                                          CampaignID = row.Field<int>("CampaignID"),
@@ -225,7 +223,7 @@ namespace FenviTo
             {
                 using (SqlConnection connection = FenviTo.Database.ConnectionClass.GetRemoteSqlConnection())
                 {
-                    DataTable dummytable = new DataTable();
+                    DataTable campaignTable = new DataTable();
                     SqlDataAdapter dataadapter = new SqlDataAdapter();
                     SqlCommand cmd = new SqlCommand(@"select CampaignID,TdateTime,ScheduleDateTime,Campaign_Status, (select count(*) from WhatsApp_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as Count, (select Sum(No_Credits) from WhatsApp_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as CreditsUsed from WhatsApp_Campaign_Master s where Emp_ID = @Emp_ID   and TdateTime between @frdt and   @todt order by TdateTime desc", connection);
                     cmd.Parameters.AddWithValue("@Emp_ID", Emp_ID);
@@ -234,8 +232,8 @@ namespace FenviTo
                     connection.Open();
                     cmd.Connection = connection;
                     dataadapter.SelectCommand = cmd;
-                    dataadapter.Fill(dummytable);
-                    foreach (DataRow row in dummytable.Rows)
+                    dataadapter.Fill(campaignTable);
+                    foreach (DataRow row in campaignTable.Rows)
                     {
                         if (row["Campaign_Status"].ToString() == "NS")
                         {
@@ -250,7 +248,7 @@ namespace FenviTo
                             row["Campaign_Status"] = "Completed";
                         }
                     }
-                    var tableQuery = from row in dummytable.AsEnumerable()
+                    var tableQuery = from row in campaignTable.AsEnumerable()
                                      select new SMS_Campaign_Properties
                                      {
                                          CampaignID = row.Field<int>("CampaignID"),
@@ -269,15 +267,15 @@ namespace FenviTo
         {
             using (SqlConnection connection = FenviTo.Database.ConnectionClass.GetRemoteSqlConnection())
             {
-                DataTable dummytable = new DataTable();
+                DataTable campaignTable = new DataTable();
                 SqlDataAdapter dataadapter = new SqlDataAdapter();
                 SqlCommand cmd = new SqlCommand(@"select CampaignID, TdateTime, ScheduleDateTime, Campaign_Status, (Completed + Send + Errors + Expired + Failed + Undelivered + Invalid + Reserved + NotStarted + Delivered) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as CreditsUsed, Errors + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='E') as Error, Expired + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='X') as Expired, Send + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='S') as Send, Completed + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as Completed, Delivered + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='D') as Delivered, Failed + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='F') as Failed, Undelivered + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='U') as Undelivered, Invalid + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='I') as Invalid, Reserved + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='R') as Reserved, NotStarted + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='NS') as NotStarted, NoCredits + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='NC') as NoCredits from SMS_Campaign_Master s where Emp_ID = @Emp_ID order by TdateTime desc", connection);
                 cmd.Parameters.AddWithValue("@Emp_ID", Emp_ID);
                 connection.Open();
                 cmd.Connection = connection;
                 dataadapter.SelectCommand = cmd;
-                dataadapter.Fill(dummytable);
-                foreach (DataRow row in dummytable.Rows)
+                dataadapter.Fill(campaignTable);
+                foreach (DataRow row in campaignTable.Rows)
                 {
                     if (row["Campaign_Status"].ToString() == "NA")
                     {
@@ -296,7 +294,7 @@ namespace FenviTo
                         row["Campaign_Status"] = "Completed";
                     }
                 }
-                var tableQuery = from row in dummytable.AsEnumerable()
+                var tableQuery = from row in campaignTable.AsEnumerable()
                                  select new SMS_Campaign_Properties
                                  {
                                      Emp_ID = 0,
@@ -322,15 +320,15 @@ namespace FenviTo
         {
             using (SqlConnection connection = FenviTo.Database.ConnectionClass.GetRemoteSqlConnection())
             {
-                DataTable dummytable = new DataTable();
+                DataTable campaignTable = new DataTable();
                 SqlDataAdapter dataadapter = new SqlDataAdapter();
                 SqlCommand cmd = new SqlCommand(@"select CampaignID, TdateTime, ScheduleDateTime, Campaign_Status, (IsNull(Completed, 0) + IsNull(Send, 0) + IsNull(Errors, 0) + IsNull(Expired, 0) + IsNull(Failed, 0) + IsNull(Undelivered, 0) + IsNull(Invalid, 0) + IsNull(Reserved, 0) + IsNull(NotStarted, 0) + IsNull(Delivered, 0)) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as CreditsUsed, IsNull(Errors, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='E') as Error, IsNull(Expired, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='X') as Expired, IsNull(Send, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='S') as Send, IsNull(Completed, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='CO') as Completed, IsNull(Delivered, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='D') as Delivered, IsNull(Failed, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='F') as Failed, IsNull(Undelivered, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='U') as Undelivered, IsNull(Invalid, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='I') as Invalid, IsNull(Reserved, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='R') as Reserved, IsNull(NotStarted, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='NS') as NotStarted, IsNull(NoCredits, 0) + (select IsNull(Sum(No_Credits), 0) from SMS_Campaign_Trans Where CampaignID=s.CampaignID and DeliveryStatus='NC') as NoCredits from SMS_Campaign_Master s where Agency_ID = @Emp_ID and Campaign_Status='CO' order by TdateTime desc", connection);
                 cmd.Parameters.AddWithValue("@Emp_ID", Emp_ID);
                 connection.Open();
                 cmd.Connection = connection;
                 dataadapter.SelectCommand = cmd;
-                dataadapter.Fill(dummytable);
-                foreach (DataRow row in dummytable.Rows)
+                dataadapter.Fill(campaignTable);
+                foreach (DataRow row in campaignTable.Rows)
                 {
                     if (row["Campaign_Status"].ToString() == "NS")
                     {
@@ -345,7 +343,7 @@ namespace FenviTo
                         row["Campaign_Status"] = "Completed";
                     }
                 }
-                var tableQuery = from row in dummytable.AsEnumerable()
+                var tableQuery = from row in campaignTable.AsEnumerable()
                                  select new SMS_Campaign_Properties
                                  {
                                      Emp_ID=0,

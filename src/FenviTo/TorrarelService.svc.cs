@@ -28,7 +28,7 @@ namespace FenviTo
                 da.SelectCommand = cmd;
                 da.Fill(dt);
 
-                var AgentsList = from row in dt.AsEnumerable()
+                var contactsList = from row in dt.AsEnumerable()
                                  select new Contact_Labels_Properties
                                  {
                                      Id = row.Field<int>("ID"),
@@ -49,7 +49,7 @@ namespace FenviTo
                                  };
 
                 conn.Close();
-                return AgentsList.ToList();
+                return contactsList.ToList();
 
             }
         }
@@ -68,7 +68,7 @@ namespace FenviTo
                 da.SelectCommand = cmd;
                 da.Fill(dt);
 
-                var AgentsList = from row in dt.AsEnumerable()
+                var contactsList = from row in dt.AsEnumerable()
                                  select new Contact_Labels_Properties
                                  {
                                      Id = row.Field<int>("ID"),
@@ -80,7 +80,7 @@ namespace FenviTo
                                  };
 
                 conn.Close();
-                var q = AgentsList.ToList();
+                var q = contactsList.ToList();
                 int count = 1;
                 foreach (var item in q)
                 {
@@ -203,8 +203,7 @@ namespace FenviTo
         }
         private bool IsNumber(string s)
         {
-            string val = s;
-            foreach (char c in val)
+            foreach (char c in s)
             {
                 if (!char.IsDigit(c))
                 {
@@ -221,8 +220,7 @@ namespace FenviTo
             }
             else
             {
-                string val = s;
-                foreach (char c in val)
+                foreach (char c in s)
                 {
                     if (!char.IsDigit(c)&&c!=',')
                     {
