@@ -515,11 +515,11 @@ namespace FenviTo
                     cmd.Parameters.Add("@Return", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
 
                     cmd.ExecuteNonQuery();
-                    int al = (int)cmd.Parameters["@Return"].Value;
-                    if (al > 0)
-                    { al = (int)cmd.Parameters["@CampaignID"].Value; }
+                    int retVal = (int)cmd.Parameters["@Return"].Value;
+                    if (retVal > 0)
+                    { retVal = (int)cmd.Parameters["@CampaignID"].Value; }
 
-                    return al;
+                    return retVal;
                 }
             }
             catch (Exception e)

@@ -470,10 +470,10 @@ namespace FenviTo
                 DataTable dt = new DataTable();
 
                 SqlDataAdapter da = new SqlDataAdapter();
-                SqlCommand cmd111 = new SqlCommand("select Emp_ID,Label1,Label1_Type,Label2,Label2_Type,Label3,Label3_Type,Label4,Label4_Type,Label5,Label5_Type,Label6,Label6_Type,Label7,Label7_Type,Label8,Label8_Type,Label9,Label9_Type,Label10,Label10_Type,Label11,Label11_Type,Label12,Label12_Type from Contact_Labels where Emp_ID=@Emp_ID");
-                cmd111.Parameters.AddWithValue("@Emp_ID", FromEmpID);
-                cmd111.Connection = conn;
-                da.SelectCommand = cmd111;
+                SqlCommand selectCmd = new SqlCommand("select Emp_ID,Label1,Label1_Type,Label2,Label2_Type,Label3,Label3_Type,Label4,Label4_Type,Label5,Label5_Type,Label6,Label6_Type,Label7,Label7_Type,Label8,Label8_Type,Label9,Label9_Type,Label10,Label10_Type,Label11,Label11_Type,Label12,Label12_Type from Contact_Labels where Emp_ID=@Emp_ID");
+                selectCmd.Parameters.AddWithValue("@Emp_ID", FromEmpID);
+                selectCmd.Connection = conn;
+                da.SelectCommand = selectCmd;
                 da.Fill(dt);
                 DataRow[] drs = dt.Select("", "");
                 if (drs.Length > 0)

@@ -329,15 +329,15 @@ namespace FenviTo
                                 cp.Label1 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label1_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label1_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label1_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label1_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label1_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label1_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label2")
@@ -346,15 +346,15 @@ namespace FenviTo
                                 cp.Label2 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label2_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label2_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label2_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label2_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label2_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label2_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label3")
@@ -363,15 +363,15 @@ namespace FenviTo
                                 cp.Label3 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label3_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label3_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label3_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label3_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label3_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label3_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label4")
@@ -380,15 +380,15 @@ namespace FenviTo
                                 cp.Label4 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label4_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label4_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label4_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label4_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label4_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label4_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label5")
@@ -397,15 +397,15 @@ namespace FenviTo
                                 cp.Label5 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label5_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label5_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label5_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label5_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label5_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label5_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label6")
@@ -414,15 +414,15 @@ namespace FenviTo
                                 cp.Label6 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label6_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label6_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label6_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label6_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label6_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label6_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label7")
@@ -431,15 +431,15 @@ namespace FenviTo
                                 cp.Label7 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label7_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label7_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label7_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label7_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label7_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label7_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label8")
@@ -448,15 +448,15 @@ namespace FenviTo
                                 cp.Label8 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label8_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label8_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label8_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label8_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label8_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label8_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label9")
@@ -465,15 +465,15 @@ namespace FenviTo
                                 cp.Label9 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label9_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label9_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label9_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label9_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label9_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label9_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label10")
@@ -482,15 +482,15 @@ namespace FenviTo
                                 cp.Label10 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label10_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label10_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label10_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label10_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label10_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label10_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label11")
@@ -499,15 +499,15 @@ namespace FenviTo
                                 cp.Label11 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label11_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label11_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label11_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label11_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label11_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label11_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                             else if (newcol.DatabaseCol == "Label12")
@@ -516,15 +516,15 @@ namespace FenviTo
                                 cp.Label12 = dr[myCol.ColumnName].ToString();
                                 if (newcol.Dtype == "Mobile")
                                 {
-                                    cp.Label12_Type = isMobile(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label12_Type = isMobile(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Number")
                                 {
-                                    cp.Label12_Type = IsNumber(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label12_Type = IsNumber(dr[myCol.ColumnName].ToString());
                                 }
                                 else if (newcol.Dtype == "Email")
                                 {
-                                    cp.Label12_Type = IsEmail(dr[myCol.ColumnName].ToString()) ? true : false;
+                                    cp.Label12_Type = IsEmail(dr[myCol.ColumnName].ToString());
                                 }
                             }
                         }
