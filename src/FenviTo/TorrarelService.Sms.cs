@@ -118,7 +118,6 @@ namespace FenviTo
                     Spire.Xls.Worksheet sheet = workbook.Worksheets[0];
                     DataTable dt = sheet.ExportDataTable();
 
-                    string colnames="";
                     
                     
 
@@ -128,7 +127,6 @@ namespace FenviTo
                         removed = false;
                         foreach (DataColumn cl in dt.Columns)
                         {
-                            colnames += cl.ColumnName + ",";
                             string colExpr = "[" + cl.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
                             if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                             {

@@ -805,7 +805,7 @@ namespace FenviTo
 
                 foreach (string catBookId in catBookIds)
                 {
-                    DataRow[] rows = cdata.Select("Category_ID=" + Convert.ToInt32(catBookId) ?? "", "");
+                    DataRow[] rows = cdata.Select("Category_ID=" + Convert.ToInt32(catBookId), "");
 
                     foreach (DataRow dr in rows)
                     {
@@ -817,7 +817,7 @@ namespace FenviTo
 
             foreach (Mobiles mEntry in mEntries)
             {
-                mobilenos += mEntry.section_title.ToString() + ",";
+                mobilenos += mEntry.section_title + ",";
             }
 
             if (mobilenos.Length > 0)
@@ -838,7 +838,7 @@ namespace FenviTo
 
                 foreach (string catBookId in catBookIds)
                 {
-                    DataRow[] rows = cdata.Select("Category_ID=" + Convert.ToInt32(catBookId) ?? "", "");
+                    DataRow[] rows = cdata.Select("Category_ID=" + Convert.ToInt32(catBookId), "");
 
                     foreach (DataRow dr in rows)
                     {
@@ -849,7 +849,7 @@ namespace FenviTo
 
             foreach (Emails emailEntry in emailEntries)
             {
-                emails += emailEntry.section_title.ToString() + ",";
+                emails += emailEntry.section_title + ",";
             }
 
             if (emails.Length > 0)

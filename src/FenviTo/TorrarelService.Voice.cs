@@ -49,7 +49,7 @@ namespace FenviTo
                 DataTable dtc = getContacts_Table(Emp_ID);
                 string mCol = "";
 
-                string contactMessage = SMScolumnsReplacement(Emp_ID, "abc", ref mCol);
+                SMScolumnsReplacement(Emp_ID, "abc", ref mCol);
                 if (mCol == "")
                 {
                     return "Phone Number's column not found";
@@ -91,14 +91,12 @@ namespace FenviTo
 
                 Worksheet sheet = workbook.Worksheets[0];
                 DataTable dt = sheet.ExportDataTable();
-                string colnames = "";
                 bool removed = true;
                 while (removed)
                 {
                     removed = false;
                     foreach (DataColumn dc in dt.Columns)
                     {
-                        colnames += dc.ColumnName + ",";
                         string colExpr = "[" + dc.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
                         if (dt.Select(colExpr + " is null").Length + dt.Select(colExpr + " =''").Length == dt.Rows.Count)
                         {

@@ -112,7 +112,6 @@ namespace FenviTo
                 Spire.Xls.Worksheet sheet = book.Worksheets[0];
 
                 DataTable dt_excel = sheet.ExportDataTable();
-                string colnames = "";
 
                 bool removed = true;
                 while (removed)
@@ -120,8 +119,6 @@ namespace FenviTo
                     removed = false;
                     foreach (DataColumn dc in dt_excel.Columns)
                     {
-                        colnames = colnames + dc.ColumnName + ",";
-
                         string colExpr = "[" + dc.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]") + "]";
                         if (dt_excel.Select(colExpr + " is null").Length + dt_excel.Select(colExpr + " =''").Length == dt_excel.Rows.Count)
                         {
