@@ -34,6 +34,8 @@ public class CampaignsTests
 
         Agent noLabels = NewAgent(labels: false);
         Assert.Equal("Mobile Number's column not found", Send("SendSMS", noLabels, "cb", "Hi", "1,"));
+        Assert.Equal("Mobile Number's column not found", Send("SendSMSNew", noLabels, "cb", "Hi", "1,", "", "lang", "English"));
+        Assert.Equal(0L, Db("select count(*) from SMS_Campaign_Master where Emp_ID = $1", noLabels.EmpId));
     }
 
     [Fact]
@@ -68,6 +70,8 @@ public class CampaignsTests
         Assert.Equal(new[] { "9876500035", "9876500036" }, Numbers());
         Assert.Equal("Transaction Successful2", Send("SendVoice", a, "cb", "hello.wav", cat + ","));
         Assert.Equal("Transaction Successful2", Send("SendVoice", a, "excel", "hello.wav", sheet, "Mobile"));
+        Assert.Equal(new[] { "9876500033", "9876500034" }, Numbers());
+        Assert.Equal("Blank Message Not valid", Send("SendVoice", a, "cb", "", cat + ","));
         Assert.Equal(new[] { "9876500033", "9876500034" }, Numbers());
 
         string VoiceNew(string type, string file) => Call("SendVoiceNew", "type", type, "pathh", "invite.wav", "scdt", Day, "sctime", At,
@@ -127,7 +131,7 @@ public class CampaignsTests
         Assert.Equal("Transaction Successful 1", WhatsApp("excel", "Dear <<Name>>", "", sheet, "Mobile"));
         Assert.Equal(new[] { "Dear Mani" }, Column("select Message from WhatsApp_Campaign_Trans where CampaignID = $1", LastCampaign("WhatsApp_Campaign_Master", a)));
         var outbox = Call("getOutBox", "Emp_ID", a.EmpId, "frdt", DateTime.Today.AddDays(-1), "todt", DateTime.Today.AddDays(1), "ttype", "WhatsApp").All("SMS_Campaign_Properties");
-        Assert.Equal(5, outbox.Count);
+        Assert.Equal(4, outbox.Count);
         Assert.All(outbox, c => Assert.Equal("Not Started", c.V("Campaign_Status")));
     }
 
@@ -150,6 +154,7 @@ public class CampaignsTests
         Agent noLabels = NewAgent(labels: false);
         Assert.Equal("Email Address column not found", Call("SendEmailNew", "type", "cb", "message", "Hi", "TemplateID", 1, "scdt", Day, "sctime", At,
             "file", "1,", "Emp_ID", noLabels.EmpId, "MobileCol", "", "From_Email", "", "From_Name", "", "Subject", "").V("SendEmailNewResult"));
+        Assert.Equal(0L, Db("select count(*) from Email_Campaign_Master where Emp_ID = $1", noLabels.EmpId));
 
         string name = Fresh("mail") + ".html";
         Assert.EndsWith("emailUploads/" + name, Call("ExportToEmail", "bt", new byte[] { 60, 98, 62 }, "EmailFile", name, "Emp_ID", a.EmpId).V("ExportToEmailResult"));

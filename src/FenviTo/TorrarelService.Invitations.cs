@@ -371,8 +371,8 @@ namespace FenviTo
             }
             catch (Exception ex)
             {
-                getLog().Debug(ex.Message + ", " + ex.StackTrace);
-                return "";
+                getLog().Error(ex.Message + ", " + ex.StackTrace);
+                return "Transaction Failed";
             }
         }
         private void Insert_UsedAmount(double usedAmt, int Emp_ID,int PayID, double toPayAmt)

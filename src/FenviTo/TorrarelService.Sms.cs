@@ -64,8 +64,8 @@ namespace FenviTo
 
                     string mobilecolmn = "";
                     string _message = SMScolumnsReplacement(Emp_ID, message, ref mobilecolmn);
-                    if (mobilecolmn == "") { return "Mobile Number's column not found"; }
-                    if (_message == "") { return "Blank Message Not valid"; }
+                    if (mobilecolmn == "") { OutBox_Delete(id, "SMS"); return "Mobile Number's column not found"; }
+                    if (_message == "") { OutBox_Delete(id, "SMS"); return "Blank Message Not valid"; }
 
 
 
@@ -358,8 +358,8 @@ namespace FenviTo
 
                     string mobilecolmn = "";
                     string _message = SMScolumnsReplacement(Emp_ID, message, ref mobilecolmn);
-                    if (mobilecolmn == "") { return "Mobile Number's column not found"; }
-                    if (_message == "") { return "Blank Message Not valid"; }
+                    if (mobilecolmn == "") { OutBox_Delete(id, "SMS"); return "Mobile Number's column not found"; }
+                    if (_message == "") { OutBox_Delete(id, "SMS"); return "Blank Message Not valid"; }
 
                     foreach (string r in file_str.Split(','))
                     {

@@ -33,11 +33,17 @@ namespace FenviTo
             BinaryWriter writer = null;
             acFile = File.Open(ExcelFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             writer = new BinaryWriter(acFile);
-            writer.Write(bt);
-            if (acFile != null)
-                acFile.Close();
-            if (writer != null)
-                writer.Close();
+            try
+            {
+                writer.Write(bt);
+            }
+            finally
+            {
+                if (acFile != null)
+                    acFile.Close();
+                if (writer != null)
+                    writer.Close();
+            }
 
             Workbook wb = new Workbook();
 
@@ -661,11 +667,17 @@ namespace FenviTo
             BinaryWriter writer = null;
             acFile = File.Open(ProfileFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             writer = new BinaryWriter(acFile);
-            writer.Write(bt);
-            if (acFile != null)
-                acFile.Close();
-            if (writer != null)
-                writer.Close();
+            try
+            {
+                writer.Write(bt);
+            }
+            finally
+            {
+                if (acFile != null)
+                    acFile.Close();
+                if (writer != null)
+                    writer.Close();
+            }
 
             if (ProfileFile.Length > 0)
             {
@@ -692,11 +704,17 @@ namespace FenviTo
             BinaryWriter writer = null;
             acFile = File.Open(InvitationFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             writer = new BinaryWriter(acFile);
-            writer.Write(bt);
-            if (acFile != null)
-                acFile.Close();
-            if (writer != null)
-                writer.Close();
+            try
+            {
+                writer.Write(bt);
+            }
+            finally
+            {
+                if (acFile != null)
+                    acFile.Close();
+                if (writer != null)
+                    writer.Close();
+            }
 
             return InvitationFile;
         }
@@ -710,14 +728,20 @@ namespace FenviTo
             BinaryWriter writer = null;
             acFile = File.Open(whatsAppFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             writer = new BinaryWriter(acFile);
-            writer.Write(bt);
-            if (acFile != null)
-                acFile.Close();
-            if (writer != null)
-                writer.Close();
+            try
+            {
+                writer.Write(bt);
+            }
+            finally
+            {
+                if (acFile != null)
+                    acFile.Close();
+                if (writer != null)
+                    writer.Close();
+            }
 
             AudioFileReader afReader = new AudioFileReader(whatsAppFile);
-            string totalSeconds= afReader.TotalTime.TotalSeconds.ToString();
+            string totalSeconds= afReader.TotalTime.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
             afReader.Dispose();
 
             string[] secondsParts = totalSeconds.Split(new char[] { '.' });
@@ -737,11 +761,17 @@ namespace FenviTo
             BinaryWriter writer = null;
             acFile = File.Open(EmailFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             writer = new BinaryWriter(acFile);
-            writer.Write(bt);
-            if (acFile != null)
-                acFile.Close();
-            if (writer != null)
-                writer.Close();
+            try
+            {
+                writer.Write(bt);
+            }
+            finally
+            {
+                if (acFile != null)
+                    acFile.Close();
+                if (writer != null)
+                    writer.Close();
+            }
 
             return EmailFile;
         }

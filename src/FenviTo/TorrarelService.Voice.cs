@@ -365,10 +365,12 @@ namespace FenviTo
                     string contactMessage = SMScolumnsReplacement(Emp_ID, message, ref mCol);
                     if (mCol == "")
                     {
+                        OutBox_Delete(CampaignID, "Voice");
                         return "Mobile Number's column not found";
                     }
                     if (contactMessage == "")
                     {
+                        OutBox_Delete(CampaignID, "Voice");
                         return "Blank Message Not valid";
                     }
 

@@ -52,12 +52,16 @@ namespace FenviTo
                 if (mobileColumnName == "")
                 {
                     getLog().Debug("WhatsApp_Insert_blankmessage2: " + mobileColumnName);
+                    OutBox_Delete(CampaignID, "WhatsApp");
                     return "Mobile Number's column not found";
                 }
                 if (message_final == "")
                 {
                     if (pathh == null || pathh == "" || pathh.Length == 0)
+                    {
+                        OutBox_Delete(CampaignID, "WhatsApp");
                         return "Blank Message Not valid";
+                    }
                 }
                 foreach (string cat_id in cat_ids.Split(','))
                 {
@@ -248,11 +252,15 @@ namespace FenviTo
                 getLog().Debug("SMS_Insert_cb2: email column " + emailColumnName);
                 if (emailColumnName == "")
                 {
+                    OutBox_Delete(CampaignID, "Email");
                     return "Email Address column not found";
 
                 }
                 if (message_final == "")
+                {
+                    OutBox_Delete(CampaignID, "Email");
                     return "Blank Message Not valid";
+                }
                 foreach (string cat_id in cat_ids.Split(','))
                 {
                     dr = dt_contacts.Select("Category_ID=" + Convert.ToInt32(cat_id), "");

@@ -619,12 +619,18 @@ namespace FenviTo
             fileStream = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             Writer = new BinaryWriter(fileStream);
 
-            Writer.Write(bt);
-            if (fileStream != null)
-                fileStream.Close();
+            try
+            {
+                Writer.Write(bt);
+            }
+            finally
+            {
+                if (fileStream != null)
+                    fileStream.Close();
 
-            if (Writer != null)
-                Writer.Close();
+                if (Writer != null)
+                    Writer.Close();
+            }
 
             try
             {
